@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace CMControlLibrary.Toolbar
+{ 
+    public partial class MultiToolbarItem : UserControl
+    {
+        #region Public Properties
+        public IEnumerable<CMIToolBarItem> ToolbarItems
+        {
+            get { return (IEnumerable<CMIToolBarItem>)GetValue(ToolbarItemsProperty); }
+            set { SetValue(ToolbarItemsProperty, value); }
+        }
+
+        public static readonly DependencyProperty ToolbarItemsProperty =
+            DependencyProperty.Register("ToolbarItems", typeof(IEnumerable<CMIToolBarItem>),
+            typeof(MultiToolbarItem), new PropertyMetadata(null, OnToolbarItemsChanged));
+
+        /// <summary>
+        /// Does nothing. Buttons are built only on Loaded, so changing ToolbarItems afterwards does
+        /// not rebuild them.
+        /// </summary>
+        public static void OnToolbarItemsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+        }
+        #endregion
+
+
+        public MultiToolbarItem()
+        {
+            InitializeComponent();
+            Loaded += MultiToolbarItem_Loaded;
+            
+        }
+
+        private void MultiToolbarItem_Loaded(object sender, RoutedEventArgs e)
+        {
+            GenerateItems();            
+        }
+
+        public void GenerateItems()
+        {
+            // A null or empty list leaves the grid untouched.
+            if (ToolbarItems == null || !ToolbarItems.Any()) return;
+
+            var i = 0;
+
+            foreach(var t in ToolbarItems)
+            {
+                Grid.ColumnDefinitions.Add(new ColumnDefinition());
+
+                var mytbi = new ToolbarToggleButton();
+
+                // The right edge is left off so neighbouring buttons share one border line. Only
+                // the last button gets all four sides.
+                mytbi.BorderThickness = new Thickness(1, 1, 0, 1);
+
+                // Set the toggle button's alignment based on the immediate child position.           
+                if (i == 0)
+                {
+                    // A single item takes this branch, so it never gets the Right position or the
+                    // full border.
+                    mytbi.Position = HorizontalAlignment.Left;
+                }
+                else if (i == ToolbarItems.Count() - 1)
+                {
+                    // This is the last item - hence set it to right alignment.
+                    mytbi.Position = HorizontalAlignment.Right;
+
+                    //need to change the border thickness to keep the border visible
+                    mytbi.BorderThickness = new Thickness(1, 1, 1, 1);
+                }               
+
+                mytbi.DataContext = t;
+
+                // Uses the current index as the column, then advances it.
+                mytbi.SetValue(Grid.ColumnProperty, i++);
+
+                Grid.Children.Add(mytbi);
+            }
+
+            // Set all the buttons to the same width based on the max width of the button.
+            Grid.UpdateLayout();
+
+            // Layout is forced first so ActualWidth holds measured widths. The cast assumes the
+            // grid holds only toggle buttons.
+            var maxWidth = Grid.Children.Cast<ToolbarToggleButton>().Max(b => b.ActualWidth);
+
+            foreach( var item in Grid.Children)
+            {
+                var itemToolbarToggleButton = item as ToolbarToggleButton;
+
+                if (itemToolbarToggleButton != null) itemToolbarToggleButton.Width = maxWidth;
+            }
+           
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls.Primitives;
+
+namespace CMControlLibrary
+{
+    public partial class ToolbarCustomization : Window
+    {
+        public ToolbarCustomization()
+        {
+            InitializeComponent();
+        }
+
+
+        private void OKButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is CMToolbarCustomize)
+            {
+                // The dialog result mirrors whether the model's OK command can run. The command
+                // itself is not executed here.
+                DialogResult = (DataContext as CMToolbarCustomize).OkCommand.CanExecute(null);
+            }
+            else
+            {
+                DialogResult = true;
+            }
+        }
+    }
+}

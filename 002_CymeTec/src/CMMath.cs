@@ -1,0 +1,36 @@
+namespace CymeTec
+{
+    public class CMMath
+    {
+        public static double DegToRad = 0.017453295199;
+        public static double RadToDeg = 57.2957795130792520;
+
+        public static double BohrToAngstrom = 0.529177210859;
+        public static float Clamp(float v, float min, float max)
+        {
+            v = v > max ? max : v;
+            return (v < min ? min : v);
+        }
+
+        public static int GreatestCommonDivisor(int a, int b)
+        {
+            int temp;
+            while ((b) != 0)
+            {
+                temp = a % b;
+                a = b;
+                b = temp;
+            }
+            return a;
+        }
+
+        public static double DGreatestCommonDivisor(double a, double b)
+        {
+            const int id = 1000;
+            int x = (int)(id * a);
+            int y = (int)(id * b);
+
+            return ((1.0 * GreatestCommonDivisor(x, y)) / id);
+        }
+    }
+}

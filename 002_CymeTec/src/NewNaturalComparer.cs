@@ -1,0 +1,90 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+namespace CymeTec
+{
+    /// <summary>
+    /// This IComparer "Naturally sorts" strings like "Text1, Text2, Text10, Text30, Text200"
+    /// instead of the typical computer sort of "Text1, Text10, Text2, Text200, Text30".
+    /// Spaces are ignored, and the split strings are cached until the comparer is disposed.
+    /// </summary>
+    /// <remarks>
+    /// Use it like this:
+    /// 
+    ///  using (NewNaturalComparer eltor = new NewNaturalComparer())
+    ///  {
+    ///    Data.Sort(delegate(ListSource x, ListSource y) { return eltor.Compare(x.Name, y.Name); });
+    ///  }
+    /// </remarks>
+
+    public class NewNaturalComparer : Comparer<string>, IDisposable
+    {
+        Dictionary<string, string[]> table;
+
+        public 
+        NewNaturalComparer()
+        {
+            table = new Dictionary<string, string[]>();
+        }
+
+        public void 
+        Dispose()
+        {
+            table.Clear();
+            table = null;
+        }
+
+        public override int Compare(string x, string y)
+        {
+            if (x == y)
+                return 0;
+
+            string[] x1, y1;
+            if (!table.TryGetValue(x, out x1))
+            {
+                x1 = Regex.Split(x.Replace(" ", ""), "([0-9]+)");
+                table.Add(x, x1);
+            }
+            if (!table.TryGetValue(y, out y1))
+            {
+                y1 = Regex.Split(y.Replace(" ", ""), "([0-9]+)");
+                table.Add(y, y1);
+            }
+
+            for (int i = 0; i < x1.Length && i < y1.Length; i++)
+            {
+                if (x1[i] != y1[i])
+                {
+                    return PartCompare(x1[i], y1[i]);
+                }
+            }
+            if (y1.Length > x1.Length)
+            {
+                return 1;
+            }
+            else if (x1.Length > y1.Length)
+            {
+                return -1;
+            }
+            else
+            {
+                return 0;
+            }
+        }
+
+        private static int PartCompare(string left, string right)
+        {
+            int x;
+            if (!int.TryParse(left, out x))
+                return left.CompareTo(right);
+
+            int y;
+            if (!int.TryParse(right, out y))
+                return left.CompareTo(right);
+
+            return x.CompareTo(y);
+        }
+    }
+}
