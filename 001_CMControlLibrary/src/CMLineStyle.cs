@@ -1,0 +1,7 @@
+namespace CMControlLibrary
+{
+    public enum CMLineStyle
+    {
+        kLineStyleSolid
+    }
+}

@@ -1,0 +1,11 @@
+namespace CMControlLibrary
+{
+    /// <summary>
+    /// Marker drawn at each data point, MarkerSize across.
+    /// </summary>
+    public enum CMMarkerStyle
+    {
+        kMarkerStyleNone,
+        kMarkerStyleCircle
+    }
+}
