@@ -15,9 +15,11 @@ namespace CMControlLibrary
         {
             if (DataContext is CMToolbarCustomize)
             {
-                // The dialog result mirrors whether the model's OK command can run. The command
-                // itself is not executed here.
+                // The dialog result mirrors whether the model's OK command can run, and the
+                // command turns the markers into item alignments.
                 DialogResult = (DataContext as CMToolbarCustomize).OkCommand.CanExecute(null);
+                if (DialogResult == true)
+                    (DataContext as CMToolbarCustomize).OkCommand.Execute(null);
             }
             else
             {
