@@ -2,7 +2,7 @@ namespace CymeTec
 {
     public class CMMath
     {
-        public static double DegToRad = 0.017453295199;
+        public static double DegToRad = 0.0174532925199433;
         public static double RadToDeg = 57.2957795130792520;
 
         public static double BohrToAngstrom = 0.529177210859;

@@ -241,7 +241,7 @@ public static class MathExtension
         }
 
         // Only the fractional part is expressed, so 2.5 gives " 1/2". The sign is '-' or a space.
-        if (rnum > 1.0)
+        if (rnum >= 1.0)
         {
             rnum -= (short)rnum;
         }
@@ -286,7 +286,7 @@ public static class MathExtension
             return string.Format("  0 ");
         }
         double tmpValue = aNumber;
-        if (tmpValue > 1.0)
+        if (tmpValue >= 1.0)
         {
             tmpValue -= (int)tmpValue;
         }
@@ -527,7 +527,7 @@ public static class PointsExtension
         int cnt = points.Count;
         // The index is estimated from the X range as if the points were evenly spaced, then
         // clamped to the list bounds.
-        int ifirst = (int)Math.Floor((x - ptFirst.X) / ((ptLast.X - ptFirst.X) / cnt));
+        int ifirst = (int)Math.Floor((x - ptFirst.X) / ((ptLast.X - ptFirst.X) / (cnt - 1)));
         if (ifirst < 0)
         {
             ifirst = 0;
