@@ -131,8 +131,9 @@ namespace CymeTec
                 if (key != null)
                 {
                     // Deleting a default value that is not set throws, so the method returns
-                    // false. A missing extension key returns true.
-                    key.DeleteValue(null);
+                    // false. A missing extension key returns true. The empty name is the default
+                    // value on Windows and under Mono, which refuses a null name.
+                    key.DeleteValue("");
                     key.Close();
                 }
                 return true;
