@@ -232,6 +232,11 @@ namespace CymeTec
 		}
 		
 		public static event NetEventHandler NetEvent;
+
+		/// <summary>
+		/// Where hello messages are broadcast; the limited broadcast address unless set.
+		/// </summary>
+		public static IPAddress BroadcastAddress = IPAddress.Broadcast;
 		
 		public static void NetCheckInit (Guid appGuid, uint serialNumber, byte majorVersion, uint userLimit)
 		{
@@ -303,9 +308,11 @@ namespace CymeTec
                     int copyPort            = GetCopyPortNumber (helloPort);
                     Console.WriteLine("Listening as well in " + copyPort.ToString());
                     
+                    // Bind the reply port before the HELLO goes out, so a quick reply is not lost
+                    copyClient              = new UdpClient(copyPort);
+
                     // Send HELLO msg before entering listener
                     SendHelloMessage(helloClient, helloPort, copyPort);                
-                    copyClient              = new UdpClient(copyPort);
                 
                     IAsyncResult helloListen    = helloClient.BeginReceive (null, null);
                     IAsyncResult copyListen     = copyClient.BeginReceive (null, null);
@@ -449,7 +456,7 @@ namespace CymeTec
             LastMessageGuid         = Guid.NewGuid();
             hm.MsgID            = LastMessageGuid;
             
-            IPEndPoint e        = new IPEndPoint (IPAddress.Broadcast, helloPort);
+            IPEndPoint e        = new IPEndPoint (BroadcastAddress, helloPort);
             byte[] buffer       = hm.ToByteArray();
             int len             = client.Send (buffer, buffer.Length, e);
             
