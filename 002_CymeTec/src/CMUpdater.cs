@@ -102,9 +102,11 @@ namespace CymeTec
                     uint latestUpgradeNumber;
                     var updateOpts = new List<int>();
                     
+                    bool extracted = ExtractUpdateInfo(xmlFile, xmlFile.Length, out latestUpgradeNumber, out updateVersNumber, ref updateOpts);
+
                     // Verify the response was valid XML
                     if  (
-                            !ExtractUpdateInfo(xmlFile, xmlFile.Length, out latestUpgradeNumber, out updateVersNumber, ref updateOpts)
+                            !extracted
                             &&
                             !autoCheck
                         )
@@ -118,8 +120,8 @@ namespace CymeTec
                         Preferences.BlackList = updateOpts;
                     }
 
-                    // Display output only if user has chosen to be notified of updates
-                    if (!autoCheck || Preferences.CheckForUpdates == true)
+                    // Display output only if the version data was read and user has chosen to be notified of updates
+                    if (extracted && (!autoCheck || Preferences.CheckForUpdates == true))
                     {
                         uint myCurVersion   = VersionUtils.GetVersionInteger(Version);
 
