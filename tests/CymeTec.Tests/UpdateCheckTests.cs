@@ -11,7 +11,7 @@ namespace CymeTec.Tests
 {
     /// <summary>
     /// CMUpdater against the update-server stand-in, which serves a version file each test writes.
-    /// The web proxy (what http_proxy sets) points the fixed addresses at this machine.
+    /// http_proxy points the fixed addresses at this machine; Mono reads it into the system proxy.
     /// </summary>
     public class UpdateCheckTests
     {
@@ -41,12 +41,14 @@ namespace CymeTec.Tests
             Directory.CreateDirectory(Path.Combine(folder, "support", "updates"));
             File.WriteAllText(Path.Combine(folder, "support", "updates", "VersionData.xml"), versionData);
             IWebProxy saved = WebRequest.DefaultWebProxy;
+            string savedVariable = Environment.GetEnvironmentVariable("http_proxy");
             List<string> told = new List<string>();
             try
             {
                 using (FileServer server = new FileServer(0, folder))
                 {
-                    WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", proxyPort ?? server.Port);
+                    Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + (proxyPort ?? server.Port));
+                    WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
                     CMUpdater updater = new CMUpdater
                     {
                         Product = "ZalsaTor",
@@ -60,6 +62,7 @@ namespace CymeTec.Tests
             }
             finally
             {
+                Environment.SetEnvironmentVariable("http_proxy", savedVariable);
                 WebRequest.DefaultWebProxy = saved;
                 Directory.Delete(folder, true);
             }
