@@ -201,17 +201,18 @@ namespace CMControlLibrary
 
 			if (view.ShowGrid)
 			{
-				foreach (double t in xTicks)
-					dc.DrawLine(GridPen, new Point(PointForXValue(t).X, bounds.Top), new Point(PointForXValue(t).X, bounds.Bottom));
-				foreach (double t in yTicks)
-					dc.DrawLine(GridPen, new Point(bounds.Left, PointForValue(0, t).Y), new Point(bounds.Right, PointForValue(0, t).Y));
+				foreach (double x in xTicks.Select(t => PointForXValue(t).X))
+					dc.DrawLine(GridPen, new Point(x, bounds.Top), new Point(x, bounds.Bottom));
+				foreach (double y in yTicks.Select(t => PointForValue(0, t).Y))
+					dc.DrawLine(GridPen, new Point(bounds.Left, y), new Point(bounds.Right, y));
 			}
 			if (view.ShowZeroLines)
 			{
+				Point zero = PointForValue(0, 0);
 				if (view.XMin < 0 && view.XMax > 0)
-					dc.DrawLine(ZeroPen, new Point(PointForXValue(0).X, bounds.Top), new Point(PointForXValue(0).X, bounds.Bottom));
+					dc.DrawLine(ZeroPen, new Point(zero.X, bounds.Top), new Point(zero.X, bounds.Bottom));
 				if (view.YMin < 0 && view.YMax > 0)
-					dc.DrawLine(ZeroPen, new Point(bounds.Left, PointForValue(0, 0).Y), new Point(bounds.Right, PointForValue(0, 0).Y));
+					dc.DrawLine(ZeroPen, new Point(bounds.Left, zero.Y), new Point(bounds.Right, zero.Y));
 			}
 
 			List<CMPlot> plots = (view.Plots ?? new List<CMPlot>()).Where(p => p != null && p.Visible).ToList();
