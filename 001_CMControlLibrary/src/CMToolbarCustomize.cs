@@ -120,10 +120,12 @@ namespace CMControlLibrary
 			// The LEFT marker goes after the last Left item, or first if there is none. Example: A
 			// (Left), B (Center), C (Right) becomes A, LEFT, B, RIGHT, C.
 			CMToolbarItem lLeftMarker = visibleItems.LastOrDefault(i => i.Alignment == HorizontalAlignment.Left);
-			lVisibleItems.Insert((lLeftMarker != null) ? (lVisibleItems.IndexOf(lLeftMarker) + 1) : 0, new CMAlignmentToolbarItem { Text = "LEFT" });
+			int lLeftIndex = (lLeftMarker != null) ? (lVisibleItems.IndexOf(lLeftMarker) + 1) : 0;
+			lVisibleItems.Insert(lLeftIndex, new CMAlignmentToolbarItem { Text = "LEFT" });
 			CMToolbarItem lRightMarker = visibleItems.LastOrDefault(i => i.Alignment == HorizontalAlignment.Center);
-			// The index is taken after the LEFT insertion, so it already counts that marker.
-			lVisibleItems.Insert((lRightMarker != null) ? (lVisibleItems.IndexOf(lRightMarker) + 1) : lVisibleItems.Count, new CMAlignmentToolbarItem { Text = "RIGHT" });
+			// The index is taken after the LEFT insertion, so it already counts that marker. With no
+			// Center item the RIGHT marker follows the LEFT marker, so Right items stay Right.
+			lVisibleItems.Insert((lRightMarker != null) ? (lVisibleItems.IndexOf(lRightMarker) + 1) : (lLeftIndex + 1), new CMAlignmentToolbarItem { Text = "RIGHT" });
 
 			VisibleItems = new ObservableCollection<CMToolbarItem>(lVisibleItems);
 		}
