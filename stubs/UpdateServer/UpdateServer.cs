@@ -57,8 +57,10 @@ namespace UpdateServer
             {
                 // The listener was stopped.
             }
-            catch (ObjectDisposedException)
+            catch (InvalidOperationException)
             {
+                // Stopped or disposed while waiting in AcceptTcpClient (Mono: "Not listening");
+                // ObjectDisposedException is one of these too.
             }
         }
 
