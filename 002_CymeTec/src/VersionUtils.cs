@@ -192,10 +192,10 @@ namespace CymeTec {
       bool success = false;
       // Longest patterns come first, because "3.2.1b4" also matches the shorter ones and the first
       // match wins.
-      string[] regex = {@"(?<major>\d+).(?<minor>\d+).(?<subrelease>\d+)(?<level>[a-zA-Z])(?<revision>\d+)",
-                        @"(?<major>\d+).(?<minor>\d+).(?<subrelease>\d+)",
-                        @"(?<major>\d+).(?<minor>\d+)(?<level>[a-zA-Z])(?<revision>\d+)",
-                        @"(?<major>\d+).(?<minor>\d+)"};
+      string[] regex = {@"(?<major>\d+)\.(?<minor>\d+)\.(?<subrelease>\d+)(?<level>[a-zA-Z])(?<revision>\d+)",
+                        @"(?<major>\d+)\.(?<minor>\d+)\.(?<subrelease>\d+)",
+                        @"(?<major>\d+)\.(?<minor>\d+)(?<level>[a-zA-Z])(?<revision>\d+)",
+                        @"(?<major>\d+)\.(?<minor>\d+)"};
 
       int major = 0, minor = 0, subrel = 0;
       char level = '\0';

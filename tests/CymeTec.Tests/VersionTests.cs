@@ -38,6 +38,8 @@ namespace CymeTec.Tests
             Assert.Equal("3.2.1d3", preText);
             Assert.True(VersionUtils.VersionStringToCode("4.5", out uint shortCode));
             Assert.Equal(450300u, shortCode);
+            Assert.True(VersionUtils.VersionStringToCode("3.2b1", out uint shortBeta));
+            Assert.Equal(320201u, shortBeta);
             Assert.False(VersionUtils.VersionStringToCode("version", out uint none));
             Assert.Equal(0u, none);
             Assert.Equal(321300u, VersionUtils.GetVersionInteger("3.2.1-7"));
