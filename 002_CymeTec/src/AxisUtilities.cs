@@ -91,7 +91,7 @@ namespace CymeTec
             // divide length with no remainder. Example: length 30, scale 4, target 50. Step 5
             // gives 20 pixels and step 10 gives 40, while 20 and larger leave a remainder, so the
             // result is 10. Returns 0 when nothing fits.
-            double[] subdivisions = { 0.1f, 0.2f, 0.5f, 1.0f, 2.0f, 5.0f, 10.0f };
+            double[] subdivisions = { 0.1, 0.2, 0.5, 1.0, 2.0, 5.0, 10.0 };
             double subdividedLength;
             double resultSubdivisions = 0.0;
             double denominator = double.MaxValue;

@@ -24,6 +24,14 @@ namespace CymeTec.Tests
         }
 
         [Fact]
+        public void AxisSubdivisionsDivideTheLengthExactly()
+        {
+            // 0.1 gives exactly 100 pixels on 3 units at 1000 pixels a unit.
+            Assert.Equal(0.1, AxisUtilities.SubDivide(3, 1000, 100));
+            Assert.Equal(10.0, AxisUtilities.SubDivide(30, 4, 50));
+        }
+
+        [Fact]
         public void LatticeVectorFromPlaneIsNormalToThePlane()
         {
             // The (110) normal of a hexagonal cell lies along [110]; the sign makes h*u + k*v + l*w positive.
