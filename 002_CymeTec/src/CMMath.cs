@@ -3,7 +3,7 @@ namespace CymeTec
     public class CMMath
     {
         public static double DegToRad = 0.0174532925199433;
-        public static double RadToDeg = 57.2957795130792520;
+        public static double RadToDeg = 57.29577951308232;
 
         public static double BohrToAngstrom = 0.529177210859;
         public static float Clamp(float v, float min, float max)

@@ -52,6 +52,7 @@ namespace CymeTec.Tests
             Assert.Equal(0.5, MathExtension.Cosd(60), 12);
             Assert.Equal(45.0, MathExtension.Atand(1), 9);
             Assert.Equal(Math.PI / 180, CMMath.DegToRad, 15);
+            Assert.Equal(180.0, CMMath.RadToDeg * Math.PI, 12);
             Assert.Equal(6, CMMath.GreatestCommonDivisor(18, 24));
             Assert.Equal(7, CMMath.GreatestCommonDivisor(7, 0));
             Assert.Equal(0.25, CMMath.DGreatestCommonDivisor(0.75, 0.5));
