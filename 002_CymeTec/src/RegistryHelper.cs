@@ -282,11 +282,11 @@ namespace CymeTec
 
         public static T ReadStringKey<T>(string key, string name) where T : class
         {
-            using (RegistryKey r = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default).OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\CrystalDiffract", false))
+            using (RegistryKey r = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default).OpenSubKey(key, false))
             {
                 if (r != null)
                 {
-                    object o = r.GetValue("UninstallString");
+                    object o = r.GetValue(name);
                     if (o != null && o is T)
                     {
                         return o as T;

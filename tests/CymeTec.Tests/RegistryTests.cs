@@ -44,6 +44,26 @@ namespace CymeTec.Tests
         }
 
         [Fact]
+        public void StringValuesAreReadFromTheKeyAndNameGiven()
+        {
+            const string key = @"Software\CMTest\Strings";
+            try
+            {
+                using (RegistryKey r = Registry.CurrentUser.CreateSubKey(key))
+                {
+                    r.SetValue("Folder", "/opt/cm");
+                    r.SetValue("Count", 3);
+                }
+                Assert.Equal("/opt/cm", RegistryHelper.ReadStringKey<string>(key, "Folder"));
+                Assert.Null(RegistryHelper.ReadStringKey<string>(key, "Count"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\CMTest", false);
+            }
+        }
+
+        [Fact]
         public void ProgramPathsComeFromAppPaths()
         {
             string[] exes = { "WinCM.exe", "WinCD.exe", "WinSC.exe" };
