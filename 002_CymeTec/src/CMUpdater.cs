@@ -74,7 +74,7 @@ namespace CymeTec
 
             updateURL = WebUpdateURLString;
 
-            if (IsInternetThere())
+            if (IsInternetThere(autoCheck))
             {
                 try
                 {
@@ -137,7 +137,7 @@ namespace CymeTec
                                 updateVersNumber, Update_Check_Update1, Update_Check_Update2);
                             Preferences.LastUpdate = updateVersNumber;
                         }
-                        else if (backoffUpgradeCheck && myCurVersion < latestUpgradeNumber)
+                        else if (backoffUpgradeCheck && updateVersNumber < latestUpgradeNumber)
                         {
                             hasAlert = NotifyUser(InfoNotification, true, 
                                 latestUpgradeNumber, Update_Check_Upgrade1, Update_Check_Upgrade2);

@@ -114,14 +114,29 @@ namespace CymeTec.Tests
         }
 
         [Fact]
-        public void NoServerMeansNothingIsReported()
+        public void AutomaticChecksReportEachNewVersionOnce()
+        {
+            IPreferences prefs = Prefs();
+            string data = VersionFile("1", "2.3.4", "2.3.9");
+            Assert.Equal(new[] { string.Format(Update, "2.3.9") }, Check(data, "2.3.4", true, prefs));
+            Assert.Empty(Check(data, "2.3.4", true, prefs));
+
+            // A new major version beyond the reported update is still announced as an upgrade.
+            Assert.Equal(new[] { "ZalsaTor 3.0.0 is now available. Would you like to visit the ZalsaTor Software website and learn more about this major release?" },
+                Check(VersionFile("1", "2.3.4", "2.3.9", "3.0.0"), "2.3.4", true, prefs));
+        }
+
+        [Fact]
+        public void NoServerIsReportedOnlyWhenAsked()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             IPreferences prefs = Prefs();
-            Assert.Empty(Check(VersionFile("1", "11.0.0"), "10.0.0", false, prefs, closedPort));
+            Assert.Equal(new[] { "You are not connected to the internet. Please connect to the internet, then try this command again." },
+                Check(VersionFile("1", "11.0.0"), "10.0.0", false, prefs, closedPort));
+            Assert.Empty(Check(VersionFile("1", "11.0.0"), "10.0.0", true, prefs, closedPort));
             Assert.Equal(DateTime.MinValue, prefs.LastUpdateCheck);
         }
     }
