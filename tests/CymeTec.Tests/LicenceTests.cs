@@ -20,7 +20,7 @@ namespace CymeTec.Tests
             yield return new object[] { Code + "S", ProductCode.ZalsaTor, PlatformType.Win, 10 };
             yield return new object[] { "CMWKABCDEFGHJKLMNPQI", ProductCode.ZalsaTor, PlatformType.Win, 10 };
             yield return new object[] { "CMWK0BCDEFGHJKLMNPQR", ProductCode.ZalsaTor, PlatformType.Win, 10 };
-            yield return new object[] { Code, ProductCode.CrystalDiffract, PlatformType.Win, 10 };
+            yield return new object[] { Code, ProductCode.ZalsaTorPro, PlatformType.Win, 10 };
             yield return new object[] { "XXWKABCDEFGHJKLMNPQR", ProductCode.ZalsaTor, PlatformType.Win, 10 };
             yield return new object[] { Code, ProductCode.ZalsaTor, PlatformType.Mac, 10 };
             yield return new object[] { Code, ProductCode.ZalsaTor, PlatformType.Win, 9 };
