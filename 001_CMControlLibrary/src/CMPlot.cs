@@ -127,7 +127,8 @@ namespace CMControlLibrary
             aPoint = Points.Last();
             double maxX = aPoint.X;
             double maxY = aPoint.Y;
-            // The swap lets clamping work whichever end of the list holds the smaller X.
+            List<Point> points = Points;
+            // The swap and the reversed list let the rest work whichever end holds the smaller X.
             if (maxX < minX)
             {
                 double xx = maxX;
@@ -136,6 +137,7 @@ namespace CMControlLibrary
                 double yy = maxY;
                 maxY = minY;
                 minY = yy;
+                points = Enumerable.Reverse(Points).ToList();
             }
             // Outside the data, the Y of the nearest end is returned rather than extrapolated.
             if (x < minX)
@@ -144,10 +146,10 @@ namespace CMControlLibrary
                 return maxY;
             // Guesses the index as if X were evenly spaced. With 11 points at X = 0, 10, ... 100
             // and x = 37, k = 3.7, which truncates to 3.
-            int k = (int)((x - minX) / (maxX - minX) * (Points.Count - 1));    // First guess
-            if (k < 0 || k >= Points.Count)
+            int k = (int)((x - minX) / (maxX - minX) * (points.Count - 1));    // First guess
+            if (k < 0 || k >= points.Count)
                 return 0;
-            aPoint = Points[k];
+            aPoint = points[k];
             double testX = aPoint.X;
             int lo = k;
             int hi = k;
@@ -156,9 +158,9 @@ namespace CMControlLibrary
             {
                 lo = k;
                 hi = k + 1;
-                for (int i = hi; i < Points.Count; i++)
+                for (int i = hi; i < points.Count; i++)
                 {
-                    aPoint = Points[i];
+                    aPoint = points[i];
                     if (aPoint.X < x)
                         lo = i;
                     else
@@ -174,7 +176,7 @@ namespace CMControlLibrary
                 lo = k - 1;
                 for (int i = lo; i >= 0; i--)
                 {
-                    aPoint = Points[i];
+                    aPoint = points[i];
                     if (aPoint.X < x)
                     {
                         lo = i;
@@ -186,9 +188,9 @@ namespace CMControlLibrary
             }
             else
                 return aPoint.Y;
-            // Now Points[lo].X <= x <= Points[hi].X, so interpolate
-            Point lopt = Points[lo];
-            Point hipt = Points[hi];
+            // Now points[lo].X <= x <= points[hi].X, so interpolate
+            Point lopt = points[lo];
+            Point hipt = points[hi];
             // In the example, f = (37 − 30) / (40 − 30) = 0.7 of the way from Points[3] to
             // Points[4].
             double f = (x - lopt.X) / (hipt.X - lopt.X);

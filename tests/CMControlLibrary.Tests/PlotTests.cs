@@ -23,6 +23,7 @@ namespace CMControlLibrary.Tests
             Assert.Equal(10.0, plot.YValueAtX(10), 9);
             Assert.Equal(20.0, plot.YValueAtX(95), 9);
             Assert.Equal(40.0, plot.YValueAtX(50), 9);
+            Assert.Equal(25.0, Plot(100, 0, 90, 40, 20, 40, 10, 10, 0, 0).YValueAtX(15), 9);
         }
 
         [Fact]
