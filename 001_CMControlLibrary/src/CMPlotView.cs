@@ -513,8 +513,18 @@ namespace CMControlLibrary
                 double scale = Math.Min(area.ExtentWidth / toPrint.RenderSize.Width, area.ExtentHeight / toPrint.RenderSize.Height);
                 Size extentSize = new Size(area.ExtentWidth, area.ExtentHeight);
 
+                // The plot is scaled into the imageable area for printing, then laid out as before.
+                Transform screenTransform = toPrint.LayoutTransform;
+                toPrint.LayoutTransform = new ScaleTransform(scale, scale);
+                toPrint.Measure(extentSize);
+                toPrint.Arrange(new Rect(new Point(area.OriginWidth, area.OriginHeight), extentSize));
+
                 // The plot title is passed as the print job description.
                 printingDlg.PrintVisual(toPrint, this.PlotTitle);
+
+                toPrint.LayoutTransform = screenTransform;
+                toPrint.Measure(extent.Size);
+                toPrint.Arrange(extent);
             }
         }
 
