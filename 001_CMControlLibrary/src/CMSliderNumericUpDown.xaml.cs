@@ -77,6 +77,8 @@ namespace CMControlLibrary
             if (textBoxObj != null)
             {
                 this.UpDownInternalTextBox = textBoxObj as TextBox;
+                // Loaded comes again after each unload, so the handler is added only once.
+                this.UpDownInternalTextBox.TextChanged -= CMSliderNumericUpDown_TextChanged;
                 this.UpDownInternalTextBox.TextChanged += CMSliderNumericUpDown_TextChanged;
             }
         }
@@ -93,12 +95,12 @@ namespace CMControlLibrary
 
         /// <summary>
         /// Range is ±10% around the value, and ticks sit at minimum, value and maximum. Example: 50
-        /// gives 45 to 55 with TickFrequency 5.
+        /// gives 45 to 55 with TickFrequency 5, and -50 gives -55 to -45.
         /// </summary>
         private static void SetSliderValues(Slider slider, double? value)
         {
-            slider.Maximum = value.Value * 1.1;
-            slider.Minimum = value.Value * 0.9;
+            slider.Maximum = value.Value + System.Math.Abs(value.Value) * 0.1;
+            slider.Minimum = value.Value - System.Math.Abs(value.Value) * 0.1;
             slider.TickFrequency = (slider.Maximum - slider.Minimum) / 2;
         }
     }
