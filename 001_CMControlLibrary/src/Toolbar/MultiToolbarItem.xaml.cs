@@ -46,6 +46,10 @@ namespace CMControlLibrary.Toolbar
             // A null or empty list leaves the grid untouched.
             if (ToolbarItems == null || !ToolbarItems.Any()) return;
 
+            // Loaded comes again after each unload, so the buttons of the last one are removed first.
+            Grid.Children.Clear();
+            Grid.ColumnDefinitions.Clear();
+
             var i = 0;
 
             foreach(var t in ToolbarItems)
@@ -61,9 +65,11 @@ namespace CMControlLibrary.Toolbar
                 // Set the toggle button's alignment based on the immediate child position.           
                 if (i == 0)
                 {
-                    // A single item takes this branch, so it never gets the Right position or the
-                    // full border.
+                    // A single item takes this branch, so it never gets the Right position, but as
+                    // the last button it gets the full border.
                     mytbi.Position = HorizontalAlignment.Left;
+                    if (ToolbarItems.Count() == 1)
+                        mytbi.BorderThickness = new Thickness(1, 1, 1, 1);
                 }
                 else if (i == ToolbarItems.Count() - 1)
                 {
