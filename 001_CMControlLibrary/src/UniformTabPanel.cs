@@ -60,7 +60,8 @@ namespace CMControlLibrary
         protected override Size ArrangeOverride(Size arrangeSize)
         {
             Point currentLocation = new Point();
-            var columnwidth = arrangeSize.Width / Children.Count;
+            // With no children the panel arranges to zero width, as it measures.
+            var columnwidth = (Children.Count > 0) ? arrangeSize.Width / Children.Count : 0;
 
             foreach(UIElement element in this.Children)            
             {
