@@ -98,6 +98,10 @@ namespace CMControlLibrary
             set
             {
                 if (Equals(occupancy, value)) return;
+                // The old occupants no longer redistribute into this view model.
+                if (occupancy != null)
+                    foreach (var site in occupancy)
+                        (site as INotifyPropertyChanged).PropertyChanged -= SiteOccupancy_PropertyChanged;
                 occupancy = value;
                 // Subscribes to change notifications from every occupant in the new collection.
                 OnPropertyChanged("TotalOccupancy");
@@ -291,8 +295,8 @@ namespace CMControlLibrary
         }
 
         /// <summary>
-        /// Keeps the total of all shares at 1 when one site's share is edited by spreading the
-        /// difference over the other sites.
+        /// Keeps the total of all shares at the maximum (1 when none is given) when one site's
+        /// share is edited by spreading the difference over the other sites.
         /// </summary>
         private void SiteOccupancy_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -302,17 +306,17 @@ namespace CMControlLibrary
 
                 // The sender must be a T, otherwise the cast throws.
                 var changedOccupant = (T)sender;
-                var occupancyChange = 1 - changedOccupant.Occupancy;
+                var occupancyChange = (MaxOccupancy.HasValue ? MaxOccupancy.Value : 1) - changedOccupant.Occupancy;
 
                 // Add the additional occupancy from the changed site to the remaining percentages.
                 // Do not sum with changed site object occupancy.
                 var occupantsToUpdate = Occupancy.Where(o => (object)o != (object)changedOccupant);
-                // Equals the sum of all shares minus 1. Example: 0.5, 0.3, 0.2 with the first
+                // Equals the sum of all shares minus the maximum. Example: 0.5, 0.3, 0.2 with the first
                 // raised to 0.7 gives 0.5 - 0.3 = 0.2, so the others drop to 0.2 and 0.1.
                 var tilFilledBy = occupantsToUpdate.Sum(o => o.Occupancy) - occupancyChange; // The total that needs to be distributed over all occupancies which do not sum to 100%.
 
                 // When locked, a surplus is removed and a shortfall is added back. When unlocked,
-                // only a total above 1 is cut.
+                // only a total above the maximum is cut.
                 if (LockOccupancyTotal || tilFilledBy > 0) DistributeOccupancy(tilFilledBy, occupantsToUpdate);
                 OnPropertyChanged("TotalOccupancy");
 
@@ -375,8 +379,8 @@ namespace CMControlLibrary
         private void ZeroOccupancies()
         {
             this.IgnoreOccupancyChanges = true;
-            // Zeroing releases the lock, so later edits only cut back a total above 1 until the
-            // lock is set again.
+            // Zeroing releases the lock, so later edits only cut back a total above the maximum until
+            // the lock is set again.
             LockOccupancyTotal = false;
             foreach (var occupant in Occupancy)
             {

@@ -29,6 +29,10 @@ namespace CMControlLibrary.Tests
             vm.Occupancy[0].Occupancy = 0.4;
             Assert.Equal(new[] { 0.4, 0.35, 0.25 }, Shares(vm));
             Assert.Equal(1.0, vm.TotalOccupancy, 9);
+
+            VMSiteOccupancy<VMOccupant> withMax = Sites(100, 50, 30, 20);
+            withMax.Occupancy[0].Occupancy = 70;
+            Assert.Equal(new[] { 70.0, 20.0, 10.0 }, Shares(withMax));
         }
 
         [Fact]
