@@ -50,10 +50,13 @@ namespace CMControlLibrary
 				if (Equals(_DefaultItems, value))
 					return;
 				_DefaultItems = value;
+				// The items are shared with the toolbar, so their alignments are kept as they are now.
+				_DefaultAlignments = value.Select(i => i.Alignment).ToList();
 				OnPropertyChanged("DefaultItems");
 			}
 		}
 		List<CMToolbarItem> _DefaultItems;
+		List<HorizontalAlignment> _DefaultAlignments;
 
 		public ICommand CancelCommand
 		{
@@ -225,9 +228,14 @@ namespace CMControlLibrary
 		#region OnDefaultToolbarCommand
 		void OnDefaultToolbarCommand()
 		{
-			// Markers are rebuilt from the defaults' own Alignment values. DefaultItems must be
-			// set first.
+			// Markers are rebuilt from the Alignment values the defaults had when DefaultItems was
+			// set, which must come first. The items keep their current values until OK.
+			List<HorizontalAlignment> lCurrent = DefaultItems.Select(i => i.Alignment).ToList();
+			for (int i = 0; i < DefaultItems.Count; i++)
+				DefaultItems[i].Alignment = _DefaultAlignments[i];
 			BuildVisibleItems(DefaultItems);
+			for (int i = 0; i < DefaultItems.Count; i++)
+				DefaultItems[i].Alignment = lCurrent[i];
 		}
 		#endregion
 
