@@ -211,6 +211,14 @@ namespace CMControlLibrary
 			RedrawWithEvent(e);
 		}
 
+		protected override void OnLostMouseCapture(MouseEventArgs e)
+		{
+			base.OnLostMouseCapture(e);
+			// Capture lost without a button-up, e.g. to another window, ends the drag too.
+			IsMouseDown = false;
+			InvalidateArrange();
+		}
+
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
 			base.OnMouseMove(e);
