@@ -418,10 +418,9 @@ namespace CymeTec
             // A missing key gives null.
             if (dictionary.ContainsKey(key))
             {
-                using (MemoryStream memStream = new MemoryStream(dictionary[key]))
-                {
-                    image = (Bitmap) Image.FromStream(memStream);
-                }
+                // The bitmap reads from its stream for as long as it lives, so the stream stays open.
+                MemoryStream memStream = new MemoryStream(dictionary[key]);
+                image = (Bitmap) Image.FromStream(memStream);
             }
             return image;
         }

@@ -73,10 +73,9 @@ namespace CymeTec
             // A null stream leaves the wrapper empty and the counters unchanged.
             if (image == null)
                 return;
-            using (var ms = new MemoryStream(image.ToArray()))
-            {
-                Image = (Bitmap)Bitmap.FromStream(ms);
-            }
+            // The bitmap reads from its stream for as long as it lives, so the copy stays open.
+            var ms = new MemoryStream(image.ToArray());
+            Image = (Bitmap)Bitmap.FromStream(ms);
         }
 
         public void Dispose()
