@@ -26,9 +26,9 @@ namespace CymeTec
 
 			// Heron's formula: s is the semi-perimeter. For sides 3, 4, 5, s = 6 and the area is
 			// sqrt(6*3*2*1) = 6. For collinear points the product is zero, and rounding can push
-			// it slightly negative, which gives NaN.
+			// it slightly negative, so it is floored at zero.
 			double s = 0.5 * (a + b + c);
-			return Math.Sqrt(s * (s - a) * (s - b) * (s - c));
+			return Math.Sqrt(Math.Max(0.0, s * (s - a) * (s - b) * (s - c)));
 		}
 
 		/// <summary>
@@ -63,10 +63,14 @@ namespace CymeTec
 			CMVector PA = SubtractVector(P, A);
 
 			// This divides component by component, giving the fraction of AB that P sits at along
-			// each axis. If AB has a zero component, that axis yields Infinity or NaN (0/0). A NaN
-			// fails every comparison below, so such points pass the range test but fail the
-			// equality test.
+			// each axis. An axis along which AB does not move says nothing of the fraction: P must
+			// not move along it either, and it takes the fraction of an axis that does. Otherwise
+			// it is NaN, which passes the range test but fails the equality test.
 			CMVector inv = Divide(PA, AB);
+			double fraction = (AB.X != 0) ? inv.X : (AB.Y != 0) ? inv.Y : inv.Z;
+			if (AB.X == 0) inv.X = (PA.X == 0) ? fraction : double.NaN;
+			if (AB.Y == 0) inv.Y = (PA.Y == 0) ? fraction : double.NaN;
+			if (AB.Z == 0) inv.Z = (PA.Z == 0) ? fraction : double.NaN;
 			if (inv.X < 0 || inv.X > 1 || inv.Y < 0 || inv.Y > 1 || inv.Z < 0 || inv.Z > 1)
 				return false;
 
@@ -218,7 +222,7 @@ namespace CymeTec
 		{
 			// Only the in-plane part is used. Z is cleared before normalising so the bearing
 			// ignores elevation.
-			CMVector v1 = v;
+			CMVector v1 = new CMVector(v.X, v.Y, v.Z);
 			v1.Z = 0.0;
 			v1 = Normalize(v1);
 			double b = 0.0;
@@ -1312,18 +1316,18 @@ namespace CymeTec
 							if (plane1.H == plane2.H)
 							{
 								if (plane1.K == plane2.K)
-									plane1WiBl = (plane1.L < plane2.L);	
+									plane1WiBl = (plane2.L < plane1.L);	
 								else
-									plane1WiBl = (plane1.K < plane2.K);
+									plane1WiBl = (plane2.K < plane1.K);
 							}
 							else
 							{
-								plane1WiBl = (plane1.H < plane2.H);	
+								plane1WiBl = (plane2.H < plane1.H);	
 							}
 						}
 						else
 						{
-							plane1WiBl = (sum1 < sum2);
+							plane1WiBl = (sum2 < sum1);
 						}
 					}
 					else
@@ -1403,10 +1407,10 @@ namespace CymeTec
 					}
 				}
 			}
-			else
+			else if (wnZerosNo == 0)
 			{
 				// With three nonzero components, all equal in magnitude, they reduce to ±1. If all
-				// three are zero, Math.Abs is 0 and the integer division throws.
+				// three are zero, the vector stays zero.
 				if ((Math.Abs(wsScaledIndices.X) == Math.Abs(wsScaledIndices.Y)) && (Math.Abs(wsScaledIndices.Y) == Math.Abs(wsScaledIndices.Z)))
 				{
 					wsScaledIndices.X = wsScaledIndices.X / Math.Abs(wsScaledIndices.X);

@@ -32,6 +32,17 @@ namespace CymeTec.Tests
         }
 
         [Fact]
+        public void AxisAlignedSegmentsAndTheZeroVector()
+        {
+            // B - A is zero in Y and Z, so only X gives the fraction along the segment.
+            CMVector a = new CMVector(0, 0, 0);
+            CMVector b = new CMVector(2, 0, 0);
+            Assert.True(CMVectorMath.PointLiesInLineSegment(new CMVector(1, 0, 0), a, b));
+            Assert.False(CMVectorMath.PointLiesInLineSegment(new CMVector(1, 1, 0), a, b));
+            Assert.Equal("0.000, 0.000, 0.000", CMVectorMath.MakeRationalIndices(a).ToString());
+        }
+
+        [Fact]
         public void LatticeVectorFromPlaneIsNormalToThePlane()
         {
             // The (110) normal of a hexagonal cell lies along [110]; the sign makes h*u + k*v + l*w positive.
