@@ -57,16 +57,20 @@ namespace CymeTec
             {
                 if (x1[i] != y1[i])
                 {
-                    return PartCompare(x1[i], y1[i]);
+                    // Numbers that differ only in leading zeros leave it to the later parts.
+                    int partResult = PartCompare(x1[i], y1[i]);
+                    if (partResult != 0)
+                        return partResult;
                 }
             }
+            // The shorter string comes first.
             if (y1.Length > x1.Length)
             {
-                return 1;
+                return -1;
             }
             else if (x1.Length > y1.Length)
             {
-                return -1;
+                return 1;
             }
             else
             {
@@ -76,12 +80,12 @@ namespace CymeTec
 
         private static int PartCompare(string left, string right)
         {
-            int x;
-            if (!int.TryParse(left, out x))
+            long x;
+            if (!long.TryParse(left, out x))
                 return left.CompareTo(right);
 
-            int y;
-            if (!int.TryParse(right, out y))
+            long y;
+            if (!long.TryParse(right, out y))
                 return left.CompareTo(right);
 
             return x.CompareTo(y);

@@ -39,12 +39,12 @@ namespace CymeTec.Tests
         [Fact]
         public void NaturalComparerSortsNumbersByValue()
         {
-            List<string> names = new List<string> { "Text200", "Text10", "Text 2", "Text1", "Text30" };
+            List<string> names = new List<string> { "Text200", "Text10", "Text 2", "Text1", "Text30", "Text" };
             using (NewNaturalComparer comparer = new NewNaturalComparer())
             {
                 names.Sort(comparer);
             }
-            Assert.Equal(new[] { "Text1", "Text 2", "Text10", "Text30", "Text200" }, names);
+            Assert.Equal(new[] { "Text", "Text1", "Text 2", "Text10", "Text30", "Text200" }, names);
         }
     }
 }
