@@ -85,9 +85,11 @@ namespace CymeTec
             foreach (GetNetShares.ShareInfo share in shares)
             {
                 // Shares with an empty local path are skipped. The test is a case-insensitive
-                // prefix match, and the first matching share in enumeration order wins.
+                // prefix match that ends at a folder boundary, and the first matching share in
+                // enumeration order wins.
                 if ((share.Path.Length > 0) &&
-                    (path.StartsWith(share.Path, StringComparison.OrdinalIgnoreCase)))
+                    (path.StartsWith(share.Path, StringComparison.OrdinalIgnoreCase)) &&
+                    (path.Length == share.Path.Length || share.Path.EndsWith(@"\") || path[share.Path.Length] == '\\'))
                 {
                     string remaining = path.Substring(share.Path.Length);
                     // The UNC path uses this computer's name rather than the loopback host queried
