@@ -83,8 +83,10 @@ namespace CymeTec
                         }
                         // Returns true once the icon is written. The command key does not affect
                         // the result.
+                        appkey.Close();
                         return true;
                     }
+                    appkey.Close();
                 }
                 return false;
             }
@@ -132,9 +134,13 @@ namespace CymeTec
                 {
                     // Deleting a default value that is not set throws, so the method returns
                     // false. A missing extension key returns true. The empty name is the default
-                    // value on Windows and under Mono, which refuses a null name.
-                    key.DeleteValue("");
+                    // value on Windows and under Mono, which refuses a null name. Another
+                    // application's association is left in place, and false is returned.
+                    bool owned = (key.GetValue(null) == null) || applicationId.Equals(key.GetValue(null));
+                    if (owned)
+                        key.DeleteValue("");
                     key.Close();
+                    return owned;
                 }
                 return true;
             }
@@ -155,6 +161,7 @@ namespace CymeTec
                     // The ProgID is recorded as an empty subkey under OpenWithProgids. An existing
                     // subkey is opened, not replaced.
                     RegistryKey appkey = key.CreateSubKey(@"OpenWithProgids");
+                    key.Close();
                     if (appkey != null)
                     {
                         RegistryKey idkey = appkey.CreateSubKey(applicationId);
@@ -162,6 +169,7 @@ namespace CymeTec
                         {
                             idkey.Close();
                         }
+                        appkey.Close();
                         return true;
                     }
                 }
@@ -204,7 +212,8 @@ namespace CymeTec
                 RegistryKey k = GetKey(hive, s, false, false);
                 if (k != null)
                 {
-                    return k.GetValue(key);
+                    using (k)
+                        return k.GetValue(key);
                 }
             }
             catch
@@ -224,7 +233,8 @@ namespace CymeTec
                 {
                     // Binary kind accepts only a byte array. Other values throw, as does missing
                     // write access to the hive, and the method then returns false.
-                    k.SetValue(key, value, RegistryValueKind.Binary);
+                    using (k)
+                        k.SetValue(key, value, RegistryValueKind.Binary);
                     return true;
                 }
             }
@@ -245,7 +255,8 @@ namespace CymeTec
                 {
                     // DeleteValue throws for a value that does not exist, so deleting an absent
                     // value returns false.
-                    k.DeleteValue(key);
+                    using (k)
+                        k.DeleteValue(key);
                     return true;
                 }
             }
@@ -266,7 +277,8 @@ namespace CymeTec
                 {
                     // AllUsers must be a DWORD equal to 1. A missing value reads as 0, and a value
                     // of another type fails the cast and returns false.
-                    return ((int)k.GetValue(PerMachineKey, 0) == 1);
+                    using (k)
+                        return ((int)k.GetValue(PerMachineKey, 0) == 1);
                 }
             }
             catch (Exception)
