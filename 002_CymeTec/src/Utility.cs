@@ -423,11 +423,12 @@ public static class MathExtension
             case 600: str = "⅗"; break;
             case 625: str = "⅝"; break;
             case 667: str = "⅔"; break;
-            case 675: str = "⅝"; break;
             case 750: str = "¾"; break;
             case 833: str = "⅚"; break;
             case 875: str = "⅞"; break;
-            case 1000: str = "1"; break;
+            // A fraction that rounds up to one whole gives the next integer, so 2.9999 gives "3".
+            case 1000: return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}",
+                intpart + Math.Sign(aNumber));
             default:
                 break;
         }
@@ -526,7 +527,7 @@ public static class PointsExtension
         DataPoint ptLast = points.Last();
         int cnt = points.Count;
         // The index is estimated from the X range as if the points were evenly spaced, then
-        // clamped to the list bounds.
+        // clamped to the list bounds, then moved until it starts the segment that holds x.
         int ifirst = (int)Math.Floor((x - ptFirst.X) / ((ptLast.X - ptFirst.X) / (cnt - 1)));
         if (ifirst < 0)
         {
@@ -536,6 +537,10 @@ public static class PointsExtension
         {
             ifirst = cnt - 1;
         }
+        while (ifirst > 0 && points[ifirst].X > x)
+            ifirst--;
+        while (ifirst < cnt - 2 && points[ifirst + 1].X < x)
+            ifirst++;
 		
         DataPoint ptR1 = points[ifirst];
         ifirst++;

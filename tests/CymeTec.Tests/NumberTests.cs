@@ -23,6 +23,7 @@ namespace CymeTec.Tests
             Assert.Equal("-¼", MathExtension.StringForFraction(-0.25));
             Assert.Equal("-2⅔", MathExtension.StringForFraction(-2.6667));
             Assert.Equal("3", MathExtension.StringForFraction(3.0));
+            Assert.Equal("3", MathExtension.StringForFraction(2.9999));
             Assert.Equal(" 23/10", MathExtension.StringForFraction(2.3));
             Assert.True(MathExtension.NumberHasCrystalFraction(-0.125));
             Assert.False(MathExtension.NumberHasCrystalFraction(0.3));
@@ -69,7 +70,7 @@ namespace CymeTec.Tests
         }
 
         [Fact]
-        public void GetYValueInterpolatesEvenlySpacedPoints()
+        public void GetYValueInterpolatesBetweenTheBracketingPoints()
         {
             List<DataPoint> squares = new List<DataPoint>();
             for (int x = 0; x <= 4; x++)
@@ -78,6 +79,11 @@ namespace CymeTec.Tests
             Assert.Equal(12.5, PointsExtension.GetYValue(squares, 3.5), 12);
             Assert.Equal(16.0, PointsExtension.GetYValue(squares, 4.0), 12);
             Assert.Equal(-0.5, PointsExtension.GetYValue(squares, -0.5), 12);
+
+            List<DataPoint> uneven = new List<DataPoint> { new DataPoint(0, 0), new DataPoint(9, 9), new DataPoint(10, 100) };
+            Assert.Equal(5.0, PointsExtension.GetYValue(uneven, 5), 12);
+            uneven[1] = new DataPoint(1, 1);
+            Assert.Equal(34.0, PointsExtension.GetYValue(uneven, 4), 12);
         }
     }
 
