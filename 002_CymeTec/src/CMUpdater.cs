@@ -154,6 +154,16 @@ namespace CymeTec
                 catch (Exception e)
                 {
                     System.Console.WriteLine (e.Message);
+                    // A check the user asked for tells of the failure and offers the updates page.
+                    if (!autoCheck)
+                    {
+                        if (e is WebException && ((WebException)e).Status == WebExceptionStatus.Timeout)
+                            hasAlert = NotifyUser(WarningNotification, true, 
+                                0, Update_Check_Timeout1, Update_Check_Timeout2);
+                        else
+                            hasAlert = NotifyUser(WarningNotification, true, 
+                                0, Update_Check_Incomplete1, Update_Check_Incomplete2);
+                    }
                 }
                 finally
                 {
@@ -182,7 +192,9 @@ namespace CymeTec
             try
             {
                 HttpWebResponse response = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(TestURLString)).GetResponse();
-                if (response.StatusCode == HttpStatusCode.OK)
+                HttpStatusCode status = response.StatusCode;
+                response.Close();
+                if (status == HttpStatusCode.OK)
                 {
                     return true;
                 }

@@ -39,7 +39,8 @@ namespace CymeTec.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "cmupdate-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "support", "updates"));
-            File.WriteAllText(Path.Combine(folder, "support", "updates", "VersionData.xml"), versionData);
+            if (versionData != null)
+                File.WriteAllText(Path.Combine(folder, "support", "updates", "VersionData.xml"), versionData);
             IWebProxy saved = WebRequest.DefaultWebProxy;
             string savedVariable = Environment.GetEnvironmentVariable("http_proxy");
             List<string> told = new List<string>();
@@ -103,7 +104,7 @@ namespace CymeTec.Tests
         }
 
         [Fact]
-        public void AnotherFormatVersionCannotBeRead()
+        public void UnreadableVersionDataIsReportedOnlyWhenAsked()
         {
             IPreferences prefs = Prefs();
             string data = VersionFile("2", "10.0.2");
@@ -111,6 +112,10 @@ namespace CymeTec.Tests
                 Check(data, "10.0.0", false, prefs));
             Assert.Empty(Check(data, "10.0.0", true, prefs));
             Assert.Empty(prefs.BlackList);
+
+            // A failed request (here 404) is reported the same way, and only when asked.
+            Assert.Equal(Check(data, "10.0.0", false, prefs), Check(null, "10.0.0", false, prefs));
+            Assert.Empty(Check(null, "10.0.0", true, prefs));
         }
 
         [Fact]
