@@ -109,9 +109,11 @@ namespace CymeTec
             foreach (var subdivision in subdivisions)
             {
                 double test_subdivision = subdivision * baseSubdivision;
-                roundingError = Math.Floor(length / test_subdivision);
+                // The quotient is rounded and the remainder allowed a rounding error, as steps
+                // below 1 are not exact in binary: 0.6 / 0.1 gives 5.999...
+                roundingError = Math.Round(length / test_subdivision);
 
-                if (length - roundingError * test_subdivision > 0)
+                if (Math.Abs(length - roundingError * test_subdivision) > 1e-9 * length)
                 {
                     continue;
                 }

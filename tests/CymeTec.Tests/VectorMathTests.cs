@@ -29,6 +29,7 @@ namespace CymeTec.Tests
             // 0.1 gives exactly 100 pixels on 3 units at 1000 pixels a unit.
             Assert.Equal(0.1, AxisUtilities.SubDivide(3, 1000, 100));
             Assert.Equal(10.0, AxisUtilities.SubDivide(30, 4, 50));
+            Assert.Equal(0.1, AxisUtilities.SubDivide(0.6, 1000, 100), 12);
         }
 
         [Fact]
