@@ -27,8 +27,9 @@ namespace CymeTec
         public static double DGreatestCommonDivisor(double a, double b)
         {
             const int id = 1000;
-            int x = (int)(id * a);
-            int y = (int)(id * b);
+            // Rounded, not truncated: 1.001 * 1000 gives 1000.9999...
+            int x = (int)System.Math.Round(id * a);
+            int y = (int)System.Math.Round(id * b);
 
             return ((1.0 * GreatestCommonDivisor(x, y)) / id);
         }

@@ -57,6 +57,7 @@ namespace CymeTec.Tests
             Assert.Equal(6, CMMath.GreatestCommonDivisor(18, 24));
             Assert.Equal(7, CMMath.GreatestCommonDivisor(7, 0));
             Assert.Equal(0.25, CMMath.DGreatestCommonDivisor(0.75, 0.5));
+            Assert.Equal(0.007, CMMath.DGreatestCommonDivisor(1.001, 0.007));
         }
 
         [Fact]
