@@ -96,6 +96,12 @@ namespace CymeTec {
           versionInt = versionInt + 200 + revision;
           break;
 
+        // A release with a revision, as VersionStringToCode reads it: "3.2.1f5" gives 321305.
+        case 'F':
+        case 'f':
+          versionInt = versionInt + 300 + revision;
+          break;
+
         // Any other character, including NUL and '-', marks a release, and the revision is not
         // added.
         default:

@@ -11,6 +11,7 @@ namespace CymeTec.Tests
         [InlineData("3.2.1a5", 321105u, "3.2.1a5")]
         [InlineData("3.2.1b12", 321212u, "3.2.1b12")]
         [InlineData("3.2.1d7", 321007u, "3.2.1d7")]
+        [InlineData("3.2.1f5", 321305u, "3.2.1f5")]
         [InlineData("10.0.2b4", 1002204u, "10.0.2b4")]
         [InlineData("10.1.0", 1010300u, "10.1.0")]
         public void VersionStringsAndCodesRoundTrip(string version, uint code, string canonical)
