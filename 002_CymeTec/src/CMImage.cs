@@ -51,7 +51,7 @@ namespace CymeTec
                         _Image = value;
                         // Only non-null assignments count as created.
                         if (value != null)
-                            Created++;
+                            Interlocked.Increment(ref Created);
                     }
                     finally
                     {
@@ -90,7 +90,7 @@ namespace CymeTec
                 {
                     _Image.Dispose();
                     _Image = null;
-                    Destroyed++;
+                    Interlocked.Increment(ref Destroyed);
                 }
                 finally
                 {

@@ -108,7 +108,7 @@ namespace CymeTec
             {
                 // Data format error? fall back to default settings
                 Debug.WriteLine ("Failed to read settings file, data corrupt...");
-                return Construct();
+                return Instance = Construct();
             }
 
             // Construct a blank object

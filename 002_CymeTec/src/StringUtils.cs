@@ -120,6 +120,10 @@ namespace CymeTec {
       for (pos = 0; pos < the_string.Length; pos = next) {
         // Find end of line
         int eol = the_string.IndexOf(_newline, pos);
+        // A lone newline before the next "\r\n" ends this line first.
+        if (eol != -1 && the_string.IndexOf(_singlenewline, pos) < eol) {
+          eol = -1;
+        }
 
         if (eol == -1) {
           eol = the_string.IndexOf(_singlenewline, pos);

@@ -54,8 +54,9 @@ namespace CymeTec {
       // Gives one block per video controller, each followed by a blank line, or an empty string
       // when none are found.
       var searcher = new ManagementObjectSearcher("select * from Win32_VideoController");
+      var found = searcher.Get();
       String results = String.Empty;
-      foreach (ManagementObject item in searcher.Get()) {
+      foreach (ManagementObject item in found) {
         results += "Name  -  " + item["Name"] + Environment.NewLine;
         if (extendedVersion) {
           results += "Caption  -  " + item["Caption"] + Environment.NewLine;
@@ -71,6 +72,8 @@ namespace CymeTec {
         results += "VideoProcessor  -  " + item["VideoProcessor"] + Environment.NewLine;
         results += Environment.NewLine;
       }
+      found.Dispose();
+      searcher.Dispose();
       return results;
     }
 
@@ -79,7 +82,8 @@ namespace CymeTec {
 
       var search = new ManagementObjectSearcher("select * from Win32_VideoController");
       if (search != null) {
-        foreach (ManagementObject result in search.Get()) {
+        var found = search.Get();
+        foreach (ManagementObject result in found) {
           object amountOfbytes = result["AdapterRAM"];
           if (amountOfbytes != null) {
             // Whole megabytes, rounded down, for example 536870912 bytes gives 512. The result is
@@ -88,6 +92,8 @@ namespace CymeTec {
             max_vram = Math.Max(max_vram, mb);
           }
         }
+        found.Dispose();
+        search.Dispose();
       }
 
       return max_vram;
