@@ -85,7 +85,13 @@ namespace CymeTec.Tests
                     first.AddEntries(files);
                     Stopwatch watch = Stopwatch.StartNew();
                     while (second.Files.Count < 2 && watch.Elapsed < TimeSpan.FromSeconds(10))
+                    {
                         Thread.Sleep(50);
+                        // A load that overlaps another one is skipped (see Load), so the event's
+                        // load may have read the file half written; once it came, load again.
+                        if (events > 0)
+                            second.Load();
+                    }
                     Assert.True(events > 0);
                     Assert.Equal(new[] { files[1], files[0] }, second.Files);
                 }
