@@ -1316,13 +1316,13 @@ namespace CymeTec
 							if (plane1.H == plane2.H)
 							{
 								if (plane1.K == plane2.K)
-									plane1WiBl = (plane2.L < plane1.L);	
+									plane1WiBl = (plane1.L < plane2.L);	
 								else
-									plane1WiBl = (plane2.K < plane1.K);
+									plane1WiBl = (plane1.K < plane2.K);
 							}
 							else
 							{
-								plane1WiBl = (plane2.H < plane1.H);	
+								plane1WiBl = (plane1.H < plane2.H);	
 							}
 						}
 						else
@@ -1409,8 +1409,8 @@ namespace CymeTec
 			}
 			else if (wnZerosNo == 0)
 			{
-				// With three nonzero components, all equal in magnitude, they reduce to ±1. If all
-				// three are zero, the vector stays zero.
+				// With three nonzero components, all equal in magnitude, they reduce to ±1. The zero
+				// vector takes no branch and stays zero.
 				if ((Math.Abs(wsScaledIndices.X) == Math.Abs(wsScaledIndices.Y)) && (Math.Abs(wsScaledIndices.Y) == Math.Abs(wsScaledIndices.Z)))
 				{
 					wsScaledIndices.X = wsScaledIndices.X / Math.Abs(wsScaledIndices.X);
