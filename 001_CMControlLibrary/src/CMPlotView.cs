@@ -513,9 +513,10 @@ namespace CMControlLibrary
                 double scale = Math.Min(area.ExtentWidth / toPrint.RenderSize.Width, area.ExtentHeight / toPrint.RenderSize.Height);
                 Size extentSize = new Size(area.ExtentWidth, area.ExtentHeight);
 
-                // The plot is scaled into the imageable area for printing, then laid out as before.
+                // A plot larger than the imageable area is shrunk into it for printing, then laid
+                // out as before.
                 Transform screenTransform = toPrint.LayoutTransform;
-                toPrint.LayoutTransform = new ScaleTransform(scale, scale);
+                toPrint.LayoutTransform = new ScaleTransform(Math.Min(scale, 1.0), Math.Min(scale, 1.0));
                 toPrint.Measure(extentSize);
                 toPrint.Arrange(new Rect(new Point(area.OriginWidth, area.OriginHeight), extentSize));
 
