@@ -103,8 +103,10 @@ namespace UpdateServer
             Console.WriteLine("{0} -> {1}", requestLine, status);
 
             string type = file.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) ? "text/xml" : "text/plain";
+            // Each connection serves one request. Through a proxy, Mono reads Proxy-Connection rather
+            // than Connection to tell whether it may send another request on the same connection.
             string header = string.Format(CultureInfo.InvariantCulture,
-                "HTTP/1.1 {0}\r\nContent-Type: {1}\r\nContent-Length: {2}\r\nConnection: close\r\n\r\n", status, type, body.Length);
+                "HTTP/1.1 {0}\r\nContent-Type: {1}\r\nContent-Length: {2}\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n", status, type, body.Length);
             byte[] head = Encoding.ASCII.GetBytes(header);
             stream.Write(head, 0, head.Length);
             stream.Write(body, 0, body.Length);
