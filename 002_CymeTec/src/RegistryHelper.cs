@@ -136,7 +136,8 @@ namespace CymeTec
                     // false. A missing extension key returns true. The empty name is the default
                     // value on Windows and under Mono, which refuses a null name. Another
                     // application's association is left in place, and false is returned.
-                    bool owned = (key.GetValue(null) == null) || applicationId.Equals(key.GetValue(null));
+                    object owner = key.GetValue(null);
+                    bool owned = (owner == null) || applicationId.Equals(owner);
                     if (owned)
                         key.DeleteValue("");
                     key.Close();
