@@ -48,9 +48,9 @@ namespace CymeTec
             double scaledLength = axisLength * scale;
             double delta;
             double axisResult = 0.0;
-            double denominator = double.MaxValue;
+            double smallestDelta = double.MaxValue;
             int deltaPerPowerOfTen = 0;
-            double temp;
+            double divisionLength;
 
             var tpl = GetMantissaAndPowerOfTen(axisLength); // Gets the power of ten that the axis is in.
             int powerOfTen = tpl.Item2;
@@ -58,14 +58,14 @@ namespace CymeTec
 
             foreach (var majorDivision in majorDivisions)
             {
-                temp = axisResult * scale * majorDivision;
-                delta = Math.Abs(temp - targetLength);
+                divisionLength = axisResult * scale * majorDivision;
+                delta = Math.Abs(divisionLength - targetLength);
 
-                if (delta < denominator &&
-                    temp <= scaledLength &&
-                    temp >= kMinPixelsPerDivision)
+                if (delta < smallestDelta &&
+                    divisionLength <= scaledLength &&
+                    divisionLength >= kMinPixelsPerDivision)
                 {
-                    denominator = delta;
+                    smallestDelta = delta;
                     deltaPerPowerOfTen = majorDivision;
                 }
             }
@@ -94,12 +94,12 @@ namespace CymeTec
             double[] subdivisions = { 0.1, 0.2, 0.5, 1.0, 2.0, 5.0, 10.0 };
             double subdividedLength;
             double resultSubdivisions = 0.0;
-            double denominator = double.MaxValue;
+            double smallestDelta = double.MaxValue;
             double delta;
             double scaledLength = length * scale;
             int powerOfTen;
             double baseSubdivision;
-            double roundingError;
+            double stepCount;
 
             var tpl = GetMantissaAndPowerOfTen(length); // Gets the power of ten that the axis is in.
             powerOfTen = tpl.Item2;
@@ -111,9 +111,9 @@ namespace CymeTec
                 double test_subdivision = subdivision * baseSubdivision;
                 // The quotient is rounded and the remainder allowed a rounding error, as steps
                 // below 1 are not exact in binary: 0.6 / 0.1 gives 5.999...
-                roundingError = Math.Round(length / test_subdivision);
+                stepCount = Math.Round(length / test_subdivision);
 
-                if (Math.Abs(length - roundingError * test_subdivision) > 1e-9 * length)
+                if (Math.Abs(length - stepCount * test_subdivision) > 1e-9 * length)
                 {
                     continue;
                 }
@@ -121,11 +121,11 @@ namespace CymeTec
                 subdividedLength = test_subdivision * scale;
                 delta = Math.Abs(subdividedLength - targetPixels);
 
-                if (delta < denominator &&
+                if (delta < smallestDelta &&
                     subdividedLength <= scaledLength &&
                     subdividedLength >= kMinPixelsPerDivision)
                 {
-                    denominator = delta;
+                    smallestDelta = delta;
                     resultSubdivisions = subdivision * baseSubdivision;
                 }
             }
