@@ -229,7 +229,7 @@ namespace CymeTec
             double h = Math.Min(Math.Max(0.0, hue * (1.0 / 360.0)), 1.0);
             double s = Math.Min(Math.Max(0.0, saturation * (1.0 / 100.0)), 1.0);
             double l = Math.Min(Math.Max(0.0, brightness * (1.0 / 100.0)), 1.0);
-            float a = (float)(Math.Min(Math.Max(0.0f, (float)(alpha * 0.01)), 1.0f));
+            float a = Math.Min(Math.Max(0.0f, (float)(alpha * 0.01)), 1.0f);
 
             double red;
             double green;
@@ -354,16 +354,16 @@ namespace CymeTec
             // Channels are truncated to bytes, e.g. 0.5 becomes 127. A channel that scales outside
             // 0 to 255 makes FromArgb throw ArgumentException.
             var rgb = System.Drawing.Color.FromArgb(
-                     (int) ((Alpha / 1.0) * 255.0),
-                     (int) ((Red / 1.0) * 255.0),
-                     (int) ((Green / 1.0) * 255.0),
-                     (int) ((Blue / 1.0) * 255.0));
+                     (int) (Alpha * 255.0),
+                     (int) (Red * 255.0),
+                     (int) (Green * 255.0),
+                     (int) (Blue * 255.0));
         
                 // Luma weights 0.299, 0.587 and 0.114, so pure red gives 0.299. Alpha does not
                 // affect the result.
-                double grayscale = (0.299*(double)rgb.R +
-                                    0.587*(double)rgb.G +
-                                    0.114*(double)rgb.B)/255.0;
+                double grayscale = (0.299*rgb.R +
+                                    0.587*rgb.G +
+                                    0.114*rgb.B)/255.0;
             return grayscale;
         }
 
