@@ -251,8 +251,8 @@ public static class MathExtension
         // the loop ends at 1001 and the result is " 0/1001".
         for (ldnom = 2; ldnom <= 1000; ldnom++)
         {
-            fProd = (double)ldnom * rnum;
-            fTes = Math.Abs((double)((short)fProd - fProd));
+            fProd = ldnom * rnum;
+            fTes = Math.Abs((short)fProd - fProd);
             if (fTes < 0.0001)
             {
                 lnum = (short)fProd;
@@ -294,8 +294,8 @@ public static class MathExtension
         int iDenom;
         for (iDenom = 2; iDenom <= 1000; iDenom++)
         {
-            double fProd = (double)iDenom * tmpValue;
-            double fTes = Math.Abs((double)((short)fProd - fProd));
+            double fProd = iDenom * tmpValue;
+            double fTes = Math.Abs((short)fProd - fProd);
             if (fTes < 0.0001)
             {
                 iNum = (short)fProd;
@@ -385,7 +385,7 @@ public static class MathExtension
         double num = Math.Abs(aNumber - intpart);
         int nu = NearestInteger(1000.0 * num);
         int i;
-        for (i = 0; i < 16; i++)
+        for (i = 0; i < allowed.Length; i++)
         {
             if (nu == allowed[i])
             {
@@ -512,8 +512,7 @@ public class DataPoint : ICloneable
     /// <returns>Deep copy of the plot data.</returns>
     public object Clone()
     {
-        DataPoint data = (DataPoint)this.MemberwiseClone();
-        return data;
+        return this.MemberwiseClone();
     }
 }
 
