@@ -148,17 +148,17 @@ namespace CymeTec {
       uint majVer, minVer, subRls;
       char lvl;
 
-      majVer = (uint)(version / 100000);
-      minVer = (uint)((version / 10000) % 10);
-      subRls = (uint)((version / 1000) % 10);
+      majVer = version / 100000;
+      minVer = (version / 10000) % 10;
+      subRls = (version / 1000) % 10;
 
       // The hundreds digit picks the level. Digits 3–9 all read as a release, and 'p' codes come
       // back as 'd'.
-      uint tmp = (uint)((version / 100) % 10);
+      uint levelDigit = (version / 100) % 10;
 
-      revision = (uint)(version % 100);
+      revision = version % 100;
 
-      switch (tmp) {
+      switch (levelDigit) {
         case 0: lvl = 'd'; break;
         case 1: lvl = 'a'; break;
         case 2: lvl = 'b'; break;
