@@ -70,9 +70,7 @@ namespace CymeTec
             bool backoffUpgradeCheck = true;
             bool hasAlert = false;
             
-            string updateURL = null;
-
-            updateURL = WebUpdateURLString;
+            string updateURL = WebUpdateURLString;
 
             if (IsInternetThere(autoCheck))
             {
@@ -211,15 +209,15 @@ namespace CymeTec
         
         bool IsInternetThere(bool isAutoCheck)
         {
-            bool hasAlert = false;
+            bool isConnected = false;
 
             if (IsInternetThere()) 
             {
-                hasAlert = true;
+                isConnected = true;
             }
             else
             {
-                hasAlert = false;
+                isConnected = false;
 
                 if (!isAutoCheck) 
                 {
@@ -228,7 +226,7 @@ namespace CymeTec
                 }
             }
             
-            return hasAlert;
+            return isConnected;
         }
         
         bool ExtractUpdateInfo(string versionXML, int xmlSize, out uint latestUpgrade, out uint latestUpdate, ref List<int> blacklist)
