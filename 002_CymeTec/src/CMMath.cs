@@ -15,7 +15,7 @@ namespace CymeTec
         public static int GreatestCommonDivisor(int a, int b)
         {
             int temp;
-            while ((b) != 0)
+            while (b != 0)
             {
                 temp = a % b;
                 a = b;
@@ -26,12 +26,12 @@ namespace CymeTec
 
         public static double DGreatestCommonDivisor(double a, double b)
         {
-            const int id = 1000;
+            const int scale = 1000;
             // Rounded, not truncated: 1.001 * 1000 gives 1000.9999...
-            int x = (int)System.Math.Round(id * a);
-            int y = (int)System.Math.Round(id * b);
+            int x = (int)System.Math.Round(scale * a);
+            int y = (int)System.Math.Round(scale * b);
 
-            return ((1.0 * GreatestCommonDivisor(x, y)) / id);
+            return ((1.0 * GreatestCommonDivisor(x, y)) / scale);
         }
     }
 }
