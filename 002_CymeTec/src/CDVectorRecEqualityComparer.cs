@@ -11,13 +11,7 @@ namespace CymeTec
             if (v2 == null && v1 == null) { return true; }
             else if (v1 == null | v2 == null) { return false; }
 
-            dynamic x1 = v1.X;
-            dynamic y1 = v1.Y;
-            dynamic z1 = v1.Z;
-            dynamic x2 = v2.X;
-            dynamic y2 = v2.Y;
-            dynamic z2 = v2.Z;
-            if (x1 == x2 && y1 == y2 && z1 == z2) { return true; }
+            if (v1.X == v2.X && v1.Y == v2.Y && v1.Z == v2.Z) { return true; }
             else { return false; }
         }
 
@@ -26,10 +20,7 @@ namespace CymeTec
         public int GetHashCode(CMIntVector v)
         {
             // This is extremely easy to do right thanks to XOR.
-            dynamic x = v.X;
-            dynamic y = v.Y;
-            dynamic z = v.Z;
-            return (x ^ y ^ z).GetHashCode();
+            return (v.X ^ v.Y ^ v.Z).GetHashCode();
         }
     }
 }
