@@ -466,7 +466,7 @@ namespace CymeTec
 				}
 			}
 			// The result is a scaled sum, not normalized.
-			return CopyWithScale(meanClassOne, 1.0 / (double)count);
+			return CopyWithScale(meanClassOne, 1.0 / count);
 		}
 
 		private static void LineSegmentBoundingBox(CMVector ptA, CMVector ptB, ref CMVector minVec, ref CMVector maxVec)
@@ -835,7 +835,7 @@ namespace CymeTec
 			// or reports a divisor without rescaling anything useful.
 			for (int i = 1; i < 100; i++)
 			{
-				testComp = tinyFloat / ((double)i);
+				testComp = tinyFloat / i;
 				if ((FloatModulo(vec[smIndex], testComp) < 0.000001) &&
 				    (FloatModulo(vec[index1], testComp) < 0.000001) &&
 				    (FloatModulo(vec[index2], testComp) < 0.000001))
@@ -953,7 +953,7 @@ namespace CymeTec
 				if (difference0 > 1)
 					iVec[i] += Math.Sign(iVec[i]);
 			}
-			return new CMVector((double)iVec.X, (double)iVec.Y, (double)iVec.Z);
+			return new CMVector(iVec.X, iVec.Y, iVec.Z);
 		}
 
 		#endregion  // Indices Functions and Helpers
@@ -1297,12 +1297,11 @@ namespace CymeTec
 		public static CMIntVector WithBestIndices(CMIntVector plane1, CMIntVector plane2)
 		{
 			CMIntVector result = new CMIntVector();
-			bool plane1WiBl = false;
+			bool choosePlane2 = false;
 			int sum1 = 0, sum2 = 0;
 
 			// The comparison is lexicographic on |H|, then |K|, then |L|, then the sign sum, then
-			// the raw H, K, L. When plane1WiBl is true, plane2 is returned, so the flag means
-			// "plane2 has the smaller values".
+			// the raw H, K, L. When choosePlane2 is true, plane2 is returned.
 			if (Math.Abs(plane1.H) == Math.Abs(plane2.H))
 			{
 				if (Math.Abs(plane1.K) == Math.Abs(plane2.K))
@@ -1316,35 +1315,35 @@ namespace CymeTec
 							if (plane1.H == plane2.H)
 							{
 								if (plane1.K == plane2.K)
-									plane1WiBl = (plane1.L < plane2.L);	
+									choosePlane2 = (plane1.L < plane2.L);	
 								else
-									plane1WiBl = (plane1.K < plane2.K);
+									choosePlane2 = (plane1.K < plane2.K);
 							}
 							else
 							{
-								plane1WiBl = (plane1.H < plane2.H);	
+								choosePlane2 = (plane1.H < plane2.H);	
 							}
 						}
 						else
 						{
-							plane1WiBl = (sum2 < sum1);
+							choosePlane2 = (sum2 < sum1);
 						}
 					}
 					else
 					{
-						plane1WiBl = (Math.Abs(plane2.L) < Math.Abs(plane1.L));
+						choosePlane2 = (Math.Abs(plane2.L) < Math.Abs(plane1.L));
 					}
 				}
 				else
 				{
-					plane1WiBl = (Math.Abs(plane2.K) < Math.Abs(plane1.K));
+					choosePlane2 = (Math.Abs(plane2.K) < Math.Abs(plane1.K));
 				}
 			}
 			else
 			{
-				plane1WiBl = (Math.Abs(plane2.H) < Math.Abs(plane1.H));
+				choosePlane2 = (Math.Abs(plane2.H) < Math.Abs(plane1.H));
 			}
-			if (plane1WiBl)
+			if (choosePlane2)
 			{
 				result.H = plane2.H;
 				result.K = plane2.K;
@@ -1843,26 +1842,26 @@ namespace CymeTec
 		/// <param name="nrot">Number of rotations to diagnonalize the tensor (typically 6-10)</param>
 		private static void Jacobian(double[,] a, double[] d, double[,] v, ref int nrot)
 		{
-			double sm, sg, theta, tresh, heta, t, c, s, tau;
+			double sm, theta, h, t, c, s, tau;
 			double[] bm = new double[4];
 			double[] z = new double[4];
-			int ip, ir, isi, ix;
+			int ip, col, row, sweep;
 
 			// Initialize v to the identity matrix
 			const int n = 3;
 
-			for (isi = 1; isi <= n; isi++)
+			for (row = 1; row <= n; row++)
 			{
-				for (ir = 1; ir <= n; ir++)
-					v[isi, ir] = 0.0;
-				v[isi, isi] = 1.0;
+				for (col = 1; col <= n; col++)
+					v[row, col] = 0.0;
+				v[row, row] = 1.0;
 			}
 
 			// Initialize eigenvalues to the diagonal
-			for (isi = 1; isi <= n; isi++)
+			for (row = 1; row <= n; row++)
 			{
-				bm[isi] = d[isi] = a[isi, isi];
-				z[isi] = 0.0;
+				bm[row] = d[row] = a[row, row];
+				z[row] = 0.0;
 			}
 
 			// set initial value
@@ -1870,15 +1869,15 @@ namespace CymeTec
 			double b;
 			// There are at most 50 sweeps. If the off-diagonal sum never reaches exactly 0, the
 			// values after the last sweep are kept without error.
-			for (ix = 1; ix <= 50; ix++)
+			for (sweep = 1; sweep <= 50; sweep++)
 			{
 				sm = 0.0;
 
-				for (isi = 1; isi <= n - 1; isi++)
+				for (row = 1; row <= n - 1; row++)
 				{
 					// sum values outside diagonal
-					for (ir = isi + 1; ir <= n; ir++)
-						sm = sm + Math.Abs(a[isi, ir]);
+					for (col = row + 1; col <= n; col++)
+						sm = sm + Math.Abs(a[row, col]);
 				}
 
 				// Successful
@@ -1886,76 +1885,76 @@ namespace CymeTec
 					return;
 
 				// Set threshold
-				if (ix < 4)
+				if (sweep < 4)
 					b = 0.2 * sm / (n * n);
 				else
 					b = 0.0;
 
-				for (isi = 1; isi <= n - 1; isi++)
+				for (row = 1; row <= n - 1; row++)
 				{
-					for (ir = isi + 1; ir <= n; ir++)
+					for (col = row + 1; col <= n; col++)
 					{
-						tau = 100.0 * Math.Abs(a[isi, ir]);
+						tau = 100.0 * Math.Abs(a[row, col]);
 
 						// rotate if decimal places are lost
-						if (ix > 4 && (Math.Abs(d[isi]) + tau == Math.Abs(d[isi]))
-						            && (Math.Abs(d[ir]) + tau) == Math.Abs(d[ir]))
+						if (sweep > 4 && (Math.Abs(d[row]) + tau == Math.Abs(d[row]))
+						            && (Math.Abs(d[col]) + tau) == Math.Abs(d[col]))
 						{
-							a[isi, ir] = 0.0;
+							a[row, col] = 0.0;
 							continue;
 						}
 
-						if (Math.Abs(a[isi, ir]) <= b)
+						if (Math.Abs(a[row, col]) <= b)
 							continue;
 						
 						// values at which rotation is performed are:
-						heta = d[ir] - d[isi];
-						// When heta dwarfs the element, t ≈ a/heta avoids overflow in sg*sg.
-						if (Math.Abs(heta) + tau == Math.Abs(heta))
+						h = d[col] - d[row];
+						// When h dwarfs the element, t ≈ a/h avoids overflow in theta*theta.
+						if (Math.Abs(h) + tau == Math.Abs(h))
 						{
-							t = a[isi, ir] / heta;
+							t = a[row, col] / h;
 						}
 						else
 						{
-							sg = 0.5 * heta / a[isi, ir];
-							t = 1.0 / (Math.Abs(sg) + Math.Sqrt(1.0 + sg * sg));
+							theta = 0.5 * h / a[row, col];
+							t = 1.0 / (Math.Abs(theta) + Math.Sqrt(1.0 + theta * theta));
 
 							// Check sign
-							if (sg < 0.0)
+							if (theta < 0.0)
 								t = -t; 
 						}
 
 						c = 1.0 / Math.Sqrt(1.0 + t * t);
 						s = t * c;
 						tau = s / (1.0 + c);
-						heta = t * a[isi, ir];
-						z[isi] = z[isi] - heta;
-						z[ir] = z[ir] + heta;
-						d[isi] = d[isi] - heta;
-						d[ir] = d[ir] + heta;
-						a[isi, ir] = 0.0;
+						h = t * a[row, col];
+						z[row] = z[row] - h;
+						z[col] = z[col] + h;
+						d[row] = d[row] - h;
+						d[col] = d[col] + h;
+						a[row, col] = 0.0;
 
 						// rotate
-						for (ip = 1; ip <= isi - 1; ip++)
-							Rotate(a, ip, isi, ip, ir, s, tau);
-						for (ip = isi + 1; ip <= ir - 1; ip++)
-							Rotate(a, isi, ip, ip, ir, s, tau);
-						for (ip = ir + 1; ip <= n; ip++)
-							Rotate(a, isi, ip, ir, ip, s, tau);
+						for (ip = 1; ip <= row - 1; ip++)
+							Rotate(a, ip, row, ip, col, s, tau);
+						for (ip = row + 1; ip <= col - 1; ip++)
+							Rotate(a, row, ip, ip, col, s, tau);
+						for (ip = col + 1; ip <= n; ip++)
+							Rotate(a, row, ip, col, ip, s, tau);
 						for (ip = 1; ip <= n; ip++)
-							Rotate(v, ip, isi, ip, ir, s, tau);
+							Rotate(v, ip, row, ip, col, s, tau);
 						nrot = nrot + 1;
 					}
 				}
 
 				// Post rotation adjustment and reinit of a part of the data 
-				for (isi = 1; isi <= n; isi++)
+				for (row = 1; row <= n; row++)
 				{
 					// Rotation updates are accumulated in z and folded into bm once per sweep,
 					// which limits rounding drift in d.
-					bm[isi] = bm[isi] + z[isi];
-					d[isi] = bm[isi];
-					z[isi] = 0.0;
+					bm[row] = bm[row] + z[row];
+					d[row] = bm[row];
+					z[row] = 0.0;
 				}
 			}
 		}
