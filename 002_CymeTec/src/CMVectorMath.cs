@@ -546,7 +546,7 @@ namespace CymeTec
 
 			// An empty list divides by zero, giving NaN components. Unlike CentroidForPoints,
 			// there is no guard.
-			return CopyWithScale(vec, 1.0 / (1.0 * vertices.Count));
+			return CopyWithScale(vec, 1.0 / vertices.Count);
 		}
 
 
@@ -565,7 +565,7 @@ namespace CymeTec
 			foreach (CMVector p in pts)
 				centroid = Add(centroid, p);
 
-			return CopyWithScale(centroid, 1.0 / (1.0 * pts.Count));
+			return CopyWithScale(centroid, 1.0 / pts.Count);
 		}
 
 
@@ -631,16 +631,16 @@ namespace CymeTec
 			CMVector b = new CMVector(0, 1, 0);
 			CMVector c = new CMVector(0, 0, 1);
 
-			CMVector bDotc = LatticeVectorCrossProduct(b, c, directMetricTensor);
-			CMVector cDota = LatticeVectorCrossProduct(c, a, directMetricTensor);
-			CMVector aDotb = LatticeVectorCrossProduct(a, b, directMetricTensor);
+			CMVector bCrossc = LatticeVectorCrossProduct(b, c, directMetricTensor);
+			CMVector cCrossa = LatticeVectorCrossProduct(c, a, directMetricTensor);
+			CMVector aCrossb = LatticeVectorCrossProduct(a, b, directMetricTensor);
 
 			CMVector results = new CMVector();
 
 			// b.dot.c
-			results.U = plane.H * bDotc.U + plane.K * cDota.U + plane.L * aDotb.U;
-			results.V = plane.H * bDotc.V + plane.K * cDota.V + plane.L * aDotb.V;
-			results.W = plane.H * bDotc.W + plane.K * cDota.W + plane.L * aDotb.W;
+			results.U = plane.H * bCrossc.U + plane.K * cCrossa.U + plane.L * aCrossb.U;
+			results.V = plane.H * bCrossc.V + plane.K * cCrossa.V + plane.L * aCrossb.V;
+			results.W = plane.H * bCrossc.W + plane.K * cCrossa.W + plane.L * aCrossb.W;
 
 			// Make sure the dot product of the new plane vector with the original coordinates is positive. 
 			if (plane.H * results.U + plane.K * results.Y + plane.L * results.W < 0.0)
@@ -1539,16 +1539,16 @@ namespace CymeTec
 			CMVector b = new CMVector(0, 1, 0);
 			CMVector c = new CMVector(0, 0, 1);
 
-			CMVector bDotc = LatticeVectorCrossProduct(b, c, directMetricTensor);
-			CMVector cDota = LatticeVectorCrossProduct(c, a, directMetricTensor);
-			CMVector aDotb = LatticeVectorCrossProduct(a, b, directMetricTensor);
+			CMVector bCrossc = LatticeVectorCrossProduct(b, c, directMetricTensor);
+			CMVector cCrossa = LatticeVectorCrossProduct(c, a, directMetricTensor);
+			CMVector aCrossb = LatticeVectorCrossProduct(a, b, directMetricTensor);
 
 			CMVector results = new CMVector();
 
 			// b.dot.c
-			results.U = plane.H * bDotc.U + plane.K * cDota.U + plane.L * aDotb.U;
-			results.V = plane.H * bDotc.V + plane.K * cDota.V + plane.L * aDotb.V;
-			results.W = plane.H * bDotc.W + plane.K * cDota.W + plane.L * aDotb.W;
+			results.U = plane.H * bCrossc.U + plane.K * cCrossa.U + plane.L * aCrossb.U;
+			results.V = plane.H * bCrossc.V + plane.K * cCrossa.V + plane.L * aCrossb.V;
+			results.W = plane.H * bCrossc.W + plane.K * cCrossa.W + plane.L * aCrossb.W;
 
 			// Make sure the dot product of the new plane vector with the original coordinates is positive. 
 			if (plane.H * results.U + plane.K * results.V + plane.L * results.W < 0.0)
