@@ -118,7 +118,7 @@ namespace CMControlLibrary
 			TimeSpan oSinceLastTouch = DateTime.Now - SaveTouchTime;
 			// Zooms only once the safety window since the last applied wheel event has passed.
 			// Earlier events are accumulated instead.
-			if (oSinceLastTouch.TotalMilliseconds > (PlotTimeSafetyFactor * (PlotTime).TotalMilliseconds))
+			if (oSinceLastTouch.TotalMilliseconds > (PlotTimeSafetyFactor * PlotTime.TotalMilliseconds))
 			{
 				if (Keyboard.Modifiers.HasFlag(ModifierKeys.Control) == true)
 				{

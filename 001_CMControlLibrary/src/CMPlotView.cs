@@ -461,7 +461,7 @@ namespace CMControlLibrary
             bool? result = dlg.ShowDialog();
             if (result == true)
             {
-                ImageUtils.RenderToXPS((Visual)PlotView, dlg.FileName);
+                ImageUtils.RenderToXPS(PlotView, dlg.FileName);
             }
         }
 
@@ -470,7 +470,7 @@ namespace CMControlLibrary
             // Draws the plot and axes onto bitmap, except the white background.
             Size imageSize = PlotView.RenderSize;
             // Areas the control leaves undrawn stay transparent in this bitmap.
-            RenderTargetBitmap bitmap = ImageUtils.RenderToBitmap((Visual)PlotView, imageSize.Width, imageSize.Height);
+            RenderTargetBitmap bitmap = ImageUtils.RenderToBitmap(PlotView, imageSize.Width, imageSize.Height);
 
             // Adds the white background to the render target bitmap.
             int width = (int)imageSize.Width;
@@ -483,7 +483,7 @@ namespace CMControlLibrary
             byte[] pixels = new byte[height * stride];
             // Every byte 255 gives opaque white, including the alpha channel.
             for (int i = 0; i < pixels.Length; i++)
-                pixels[i] = (byte)255;
+                pixels[i] = 255;
             BitmapSource sbitmap = BitmapSource.Create(width, height, 96.0, 96.0, PixelFormats.Pbgra32, null, pixels, stride);
             DrawingVisual drawingVisual = new DrawingVisual();
             DrawingContext drawingContext = drawingVisual.RenderOpen();
@@ -493,7 +493,7 @@ namespace CMControlLibrary
             drawingContext.Close();
             // Re-rendering flattens both layers into one opaque image, so pasted copies show a
             // white background rather than transparency.
-            Clipboard.SetImage(ImageUtils.RenderToBitmap((Visual)drawingVisual,
+            Clipboard.SetImage(ImageUtils.RenderToBitmap(drawingVisual,
                 imageSize.Width, imageSize.Height));
         }
 
