@@ -43,11 +43,11 @@ namespace CMControlLibrary
 
                 var alignment = child.HorizontalAlignment;
 
-                var t = child.DataContext as CMIToolBarItem;
+                var toolbarItem = child.DataContext as CMIToolBarItem;
 
-                if (t != null)
+                if (toolbarItem != null)
                 {
-                    alignment = t.Alignment;
+                    alignment = toolbarItem.Alignment;
                 }
 
                 if (alignment == HorizontalAlignment.Center || alignment == HorizontalAlignment.Stretch)
@@ -85,11 +85,11 @@ namespace CMControlLibrary
 
                 var alignment = child.HorizontalAlignment;
 
-                var t = child.DataContext as CMIToolBarItem;
+                var toolbarItem = child.DataContext as CMIToolBarItem;
 
-                if (t != null)
+                if (toolbarItem != null)
                 {
-                    alignment = t.Alignment;
+                    alignment = toolbarItem.Alignment;
                 }
 
                 // In vertical orientation no child is arranged. The widths summed in the first

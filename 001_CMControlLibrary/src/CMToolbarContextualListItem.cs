@@ -54,7 +54,7 @@ namespace CMControlLibrary
             CMToolbarMenuOption item = new CMToolbarMenuOption(header, command);
             item.Checkable = true;
             Items.Add(item);
-            ((INotifyPropertyChanged)item).PropertyChanged += CMToolbarContextualListItem_PropertyChanged;
+            item.PropertyChanged += CMToolbarContextualListItem_PropertyChanged;
             item.Checked = ischeck;
         }
 

@@ -34,7 +34,7 @@ namespace CMControlLibrary
             this.Text = this.ToolbarItem.Text;
             this.Checked = this.ToolbarItem.Visible;
 
-            ((INotifyPropertyChanged)this.ToolbarItem).PropertyChanged += CMToolbarMenuItem_PropertyChanged;
+            this.ToolbarItem.PropertyChanged += CMToolbarMenuItem_PropertyChanged;
 
             // Replaces the base default command, which would only flip Checked without changing
             // Visible.

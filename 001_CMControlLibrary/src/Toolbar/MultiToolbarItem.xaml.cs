@@ -52,40 +52,40 @@ namespace CMControlLibrary.Toolbar
 
             var i = 0;
 
-            foreach(var t in ToolbarItems)
+            foreach(var toolbarItem in ToolbarItems)
             {
                 Grid.ColumnDefinitions.Add(new ColumnDefinition());
 
-                var mytbi = new ToolbarToggleButton();
+                var button = new ToolbarToggleButton();
 
                 // The right edge is left off so neighbouring buttons share one border line. Only
                 // the last button gets all four sides.
-                mytbi.BorderThickness = new Thickness(1, 1, 0, 1);
+                button.BorderThickness = new Thickness(1, 1, 0, 1);
 
                 // Set the toggle button's alignment based on the immediate child position.           
                 if (i == 0)
                 {
                     // A single item takes this branch, so it never gets the Right position, but as
                     // the last button it gets the full border.
-                    mytbi.Position = HorizontalAlignment.Left;
+                    button.Position = HorizontalAlignment.Left;
                     if (ToolbarItems.Count() == 1)
-                        mytbi.BorderThickness = new Thickness(1, 1, 1, 1);
+                        button.BorderThickness = new Thickness(1, 1, 1, 1);
                 }
                 else if (i == ToolbarItems.Count() - 1)
                 {
                     // This is the last item - hence set it to right alignment.
-                    mytbi.Position = HorizontalAlignment.Right;
+                    button.Position = HorizontalAlignment.Right;
 
                     //need to change the border thickness to keep the border visible
-                    mytbi.BorderThickness = new Thickness(1, 1, 1, 1);
+                    button.BorderThickness = new Thickness(1, 1, 1, 1);
                 }               
 
-                mytbi.DataContext = t;
+                button.DataContext = toolbarItem;
 
                 // Uses the current index as the column, then advances it.
-                mytbi.SetValue(Grid.ColumnProperty, i++);
+                button.SetValue(Grid.ColumnProperty, i++);
 
-                Grid.Children.Add(mytbi);
+                Grid.Children.Add(button);
             }
 
             // Set all the buttons to the same width based on the max width of the button.
