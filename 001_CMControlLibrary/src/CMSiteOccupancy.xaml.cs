@@ -53,8 +53,8 @@ namespace CMControlLibrary
         /// </summary>
         private void contextMenu_Opened(object sender, RoutedEventArgs e)
         {
-            FrameworkElement THIS = sender as FrameworkElement;
-            (sender as FrameworkElement).ContextMenu.PlacementTarget = THIS;
+            FrameworkElement element = sender as FrameworkElement;
+            element.ContextMenu.PlacementTarget = element;
         }
     }
 }

@@ -26,10 +26,10 @@ namespace CMControlLibrary
         /// </summary>
         private void contextMenu_Opened(object sender, RoutedEventArgs e)
         {
-            FrameworkElement THIS = sender as FrameworkElement;
-            if (THIS.ContextMenu != null)
+            FrameworkElement element = sender as FrameworkElement;
+            if (element.ContextMenu != null)
             {
-                THIS.ContextMenu.PlacementTarget = THIS;
+                element.ContextMenu.PlacementTarget = element;
             }
         } 
     }
