@@ -427,14 +427,13 @@ namespace CymeTec
 
         public static MemoryStream ReadImageStream(this CMDataDictionary dictionary, string key)
         {
-            MemoryStream image = null;
             if (dictionary.ContainsKey(key))
             {
                 // The stream is over the stored array itself, not a copy, so writing through it
                 // changes the entry. A missing key gives null.
                 return new MemoryStream(dictionary[key]);
             }
-            return image;
+            return null;
         }
     }
 

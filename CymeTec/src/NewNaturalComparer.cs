@@ -41,34 +41,34 @@ namespace CymeTec
             if (x == y)
                 return 0;
 
-            string[] x1, y1;
-            if (!table.TryGetValue(x, out x1))
+            string[] xParts, yParts;
+            if (!table.TryGetValue(x, out xParts))
             {
-                x1 = Regex.Split(x.Replace(" ", ""), "([0-9]+)");
-                table.Add(x, x1);
+                xParts = Regex.Split(x.Replace(" ", ""), "([0-9]+)");
+                table.Add(x, xParts);
             }
-            if (!table.TryGetValue(y, out y1))
+            if (!table.TryGetValue(y, out yParts))
             {
-                y1 = Regex.Split(y.Replace(" ", ""), "([0-9]+)");
-                table.Add(y, y1);
+                yParts = Regex.Split(y.Replace(" ", ""), "([0-9]+)");
+                table.Add(y, yParts);
             }
 
-            for (int i = 0; i < x1.Length && i < y1.Length; i++)
+            for (int i = 0; i < xParts.Length && i < yParts.Length; i++)
             {
-                if (x1[i] != y1[i])
+                if (xParts[i] != yParts[i])
                 {
                     // Numbers that differ only in leading zeros leave it to the later parts.
-                    int partResult = PartCompare(x1[i], y1[i]);
+                    int partResult = PartCompare(xParts[i], yParts[i]);
                     if (partResult != 0)
                         return partResult;
                 }
             }
             // The shorter string comes first.
-            if (y1.Length > x1.Length)
+            if (yParts.Length > xParts.Length)
             {
                 return -1;
             }
-            else if (x1.Length > y1.Length)
+            else if (xParts.Length > yParts.Length)
             {
                 return 1;
             }

@@ -14,10 +14,9 @@ namespace CymeTec
 
         public static string GetZalsaTorPath()
         {
-            string path = null;
             // The per-user App Paths entry is read before the per-machine one, so a per-user
             // install wins. The null name reads the key's default value.
-            path = ReadKey<string>(RegistryHive.CurrentUser, CMSyncRegAppPaths + "WinCM.exe", null);
+            string path = ReadKey<string>(RegistryHive.CurrentUser, CMSyncRegAppPaths + "WinCM.exe", null);
             if (path == null)
             {
                 path = ReadKey<string>(RegistryHive.LocalMachine, CMSyncRegAppPaths + "WinCM.exe", null);
@@ -27,8 +26,7 @@ namespace CymeTec
 
         public static string GetCrystalDiffractPath()
         {
-            string path = null;
-            path = ReadKey<string>(RegistryHive.CurrentUser, CMSyncRegAppPaths + "WinCD.exe", null);
+            string path = ReadKey<string>(RegistryHive.CurrentUser, CMSyncRegAppPaths + "WinCD.exe", null);
             if (path == null)
             {
                 path = ReadKey<string>(RegistryHive.LocalMachine, CMSyncRegAppPaths + "WinCD.exe", null);
@@ -38,8 +36,7 @@ namespace CymeTec
 
         public static string GetSingleCrystalPath()
         {
-            string path = null;
-            path = ReadKey<string>(RegistryHive.CurrentUser, CMSyncRegAppPaths + "WinSC.exe", null);
+            string path = ReadKey<string>(RegistryHive.CurrentUser, CMSyncRegAppPaths + "WinSC.exe", null);
             if (path == null)
             {
                 path = ReadKey<string>(RegistryHive.LocalMachine, CMSyncRegAppPaths + "WinSC.exe", null);

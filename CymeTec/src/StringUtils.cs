@@ -36,8 +36,7 @@ namespace CymeTec {
       StringBuilder sb = new StringBuilder(spgr);
       // Index must be within [0, Length), or the StringBuilder indexer throws.
       sb[index] = newChar;
-      spgr = sb.ToString();
-      return spgr;
+      return sb.ToString();
     }
 
     public static string ToUTF8(this string s, bool trim = true) {
